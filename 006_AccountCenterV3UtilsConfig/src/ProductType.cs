@@ -1,0 +1,17 @@
+namespace AccountCenterV3.Utils.Config
+{
+	/// <summary>
+	/// 产品指定类型
+	/// </summary>
+	public enum ProductType
+	{
+		/// <summary>
+		/// 单一
+		/// </summary>
+		Single = 0,
+		/// <summary>
+		/// 套装
+		/// </summary>
+		Combo = 2,
+	}
+}
