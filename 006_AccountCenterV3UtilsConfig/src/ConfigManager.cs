@@ -488,6 +488,21 @@ namespace AccountCenterV3.Utils.Config
                 merged.Version = overrideProduct.Version;
             }
 
+            if (overrideProduct.HasPid)
+            {
+                merged.Pid = overrideProduct.Pid;
+            }
+
+            if (overrideProduct.HasComboRole)
+            {
+                merged.ComboRole = overrideProduct.ComboRole;
+            }
+
+            if (overrideProduct.HasSubPids)
+            {
+                merged.SubPids = new List<int>(overrideProduct.SubPids);
+            }
+
             if (overrideProduct.HasFeaturesList)
             {
                 // Deep-copied with case-insensitive keys, and null entries become empty lists,

@@ -13,5 +13,9 @@ namespace AccountCenterV3.Utils.Config
         /// 正式
         /// </summary>
         Production = 1,
+        /// <summary>
+        /// 开发
+        /// </summary>
+        Develop = 2,
     }
 }

@@ -34,6 +34,9 @@ namespace AccountCenterV3.Utils.Config
         private Dictionary<string, List<string>> _featuresList;
         private Dictionary<string, List<string>> _creditsList;
         private PrivilegeDisplayConfig _privilegeDisplay;
+        private int? _pid;
+        private ComboProductRole? _comboRole;
+        private List<int> _subPids;
 
         /// <summary>
         /// 产品名称
@@ -182,6 +185,42 @@ namespace AccountCenterV3.Utils.Config
         internal bool HasPrivilegeDisplay => _privilegeDisplay != null;
 
         /// <summary>
+        /// 产品 PID（IPC 握手使用）
+        /// </summary>
+        public int Pid
+        {
+            get { return _pid ?? 0; }
+            set { _pid = value; }
+        }
+
+        [JsonIgnore]
+        internal bool HasPid => _pid.HasValue;
+
+        /// <summary>
+        /// 套装产品中的角色
+        /// </summary>
+        public ComboProductRole ComboRole
+        {
+            get { return _comboRole ?? ComboProductRole.Primary; }
+            set { _comboRole = value; }
+        }
+
+        [JsonIgnore]
+        internal bool HasComboRole => _comboRole.HasValue;
+
+        /// <summary>
+        /// 子产品 PID 列表
+        /// </summary>
+        public List<int> SubPids
+        {
+            get { return _subPids; }
+            set { _subPids = value; }
+        }
+
+        [JsonIgnore]
+        internal bool HasSubPids => _subPids != null;
+
+        /// <summary>
         /// 兼容旧产品逻辑使用，当前等价于 <see cref="ProductType"/> 的布尔包装。
         /// </summary>
         [JsonIgnore]
@@ -275,6 +314,12 @@ namespace AccountCenterV3.Utils.Config
             // the stored instance rather than a new default.
             if (HasPrivilegeDisplay)
                 clone.PrivilegeDisplay = PrivilegeDisplay == null ? null : PrivilegeDisplay.Clone();
+            if (HasPid)
+                clone.Pid = Pid;
+            if (HasComboRole)
+                clone.ComboRole = ComboRole;
+            if (HasSubPids)
+                clone.SubPids = new List<int>(SubPids);
 
             // The clone's mapping dictionary matches keys case-insensitively, unlike a fresh
             // instance, so keys that differ only in case clash in ToDictionary and throw.
