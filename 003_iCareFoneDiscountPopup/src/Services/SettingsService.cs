@@ -103,12 +103,11 @@ namespace iCareFone.DiscountPopup.Services
             return hoursPassed >= 24;
         }
 
-        /// <summary>
-        /// If no load has happened yet, _settings is null and the file is written as JSON null.
-        /// LoadSettings later reads that back as an empty dictionary.
-        /// </summary>
         public void ResetAnimationSettings()
         {
+            // Loaded first, so the other keys in the file are kept when it is saved back.
+            LoadSettings();
+            
             lock (_lock)
             {
                 if (_settings != null)

@@ -45,9 +45,8 @@ namespace iCareFone.DiscountPopup.Views
             // 设置关闭命令
             if (_viewModel != null)
             {
-                // This constructor does not assign BuyCommand, so buy clicks are handled only when
-                // the shared view-model constructor is used.
                 _viewModel.CloseCommand = new RelayCommand(OnCloseRequested);
+                _viewModel.BuyCommand = new RelayCommand<SubscriptionPlan>(ExecuteBuy);
             }
         }
 

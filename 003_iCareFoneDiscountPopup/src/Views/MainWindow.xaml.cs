@@ -49,15 +49,15 @@ namespace iCareFone.DiscountPopup.Views
         /// </summary>
         private void InitializeSharedViewModel()
         {
-            // Built with no arguments, so the view model creates its own service instances rather
-            // than sharing the ones held by this window.
-            var viewModel = new DiscountPopupViewModel();
+            // The control's own view model, which its close and buy handlers, language and timer use.
+            var viewModel = (DiscountPopupViewModel)DiscountPopup.DataContext;
             
             // 只设置DiscountPopup控件的DataContext
             DiscountPopup.DataContext = viewModel;
 
-            // 触发初始化
-            viewModel.WindowLoadedCommand.Execute(null);
+            // 触发初始化: the product id is the first command-line argument
+            var args = Environment.GetCommandLineArgs();
+            viewModel.WindowLoadedCommand.Execute(args.Length > 1 && int.TryParse(args[1], out var pid) ? pid : (object)null);
         }
 
         /// <summary>
