@@ -26,8 +26,8 @@ namespace iCareFone.DiscountPopup.Views
             
             // 创建主视图模型并设置为窗口的数据上下文
             var mainViewModel = new MainViewModel();
-            // The window gets a MainViewModel, while the popup control gets its own
-            // DiscountPopupViewModel in InitializeSharedViewModel, so bindings inside the popup do
+            // The window gets a MainViewModel, while the popup control keeps its own
+            // DiscountPopupViewModel (see InitializeSharedViewModel), so bindings inside the popup do
             // not resolve against this object.
             DataContext = mainViewModel;
             
@@ -55,7 +55,8 @@ namespace iCareFone.DiscountPopup.Views
             // 只设置DiscountPopup控件的DataContext
             DiscountPopup.DataContext = viewModel;
 
-            // 触发初始化: the product id is the first command-line argument
+            // 触发初始化
+            // The product id is the first command-line argument; without one no plans are loaded.
             var args = Environment.GetCommandLineArgs();
             viewModel.WindowLoadedCommand.Execute(args.Length > 1 && int.TryParse(args[1], out var pid) ? pid : (object)null);
         }
