@@ -39,5 +39,21 @@ namespace Security.Tests.iTunesRepairCommon
             Assert.Equal(iTunesRepairManager.ResultDriverNotInstalled, iTunesFixHelper.ReInstallDriver());
             Assert.Equal(iTunesRepairManager.ResultSuccess, iTunesFixHelper.ReInstallDriver(false));
         }
+
+        [Fact]
+        public void GAHelper_HandsTheEventToTheHostsAction()
+        {
+            string received = null;
+            iTunesFixHelper.iTunesFixGAAction = (category, action, label) => received = category + "/" + action + "/" + label;
+            try
+            {
+                GAHelper.OniTunesFixGAAction("DriveRepair", "open_repair_module", "x");
+            }
+            finally
+            {
+                iTunesFixHelper.iTunesFixGAAction = null;
+            }
+            Assert.Equal("DriveRepair/open_repair_module/x", received);
+        }
     }
 }
