@@ -218,7 +218,7 @@ namespace AccountCenterV3.Services.IPC
         public int Pid { get; set; }
         public ProductType ProductType { get; set; }
         public ComboProductRole ComboRole { get; set; }
-        public string BrandId { get; set; }
+        public int BrandId { get; set; }
         public List<int> SubPids { get; set; }
         public int LegacyParentPid { get; set; }
     }

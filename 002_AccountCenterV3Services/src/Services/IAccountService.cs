@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using AccountCenterV3.Models;
 using AccountCenterV3.Services.Models;
-using AccountCenterV3.Utils.Http;
 
 namespace AccountCenterV3.Services.Services
 {
