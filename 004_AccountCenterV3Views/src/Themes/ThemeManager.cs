@@ -8,15 +8,6 @@ using AccountCenterV3.Utils.Config;
 namespace AccountCenterV3.Views.Themes
 {
     /// <summary>
-    /// 主题类型枚举
-    /// </summary>
-    public enum ThemeType
-    {
-        Light = 0,  // 亮色主题
-        Dark = 1    // 暗色主题
-    }
-
-    /// <summary>
     /// 主题管理器
     /// 负责动态加载和切换主题（自定义UI）
     /// </summary>

@@ -6,13 +6,11 @@ using System.Windows.Media;
 using AccountCenterV3.Utils;
 using AccountCenterV3.Services;
 using AccountCenterV3.Models;
-using AccountCenterV3.Constants;
 using Application = System.Windows.Application;
 using Image = System.Windows.Controls.Image;
 using System.Windows.Threading;
 using Encoder = System.Drawing.Imaging.Encoder;
 using Color = System.Windows.Media.Color;
-using AccountCenterV3.Views.Routers;
 
 namespace AccountCenterV3.Views.ViewModels;
 

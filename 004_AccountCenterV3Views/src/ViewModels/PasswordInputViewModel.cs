@@ -6,12 +6,13 @@ using AccountCenterV3.Services.Services;
 using AccountCenterV3.Services;
 using AccountCenterV3.Services.Clients;
 using AccountCenterV3.Services.Interfaces;
-using AccountCenterV3.Services.Log;
 using AccountCenterV3.Models;
 using AccountCenterV3.Views.Languages;
 
 namespace AccountCenterV3.Views.ViewModels
 {
+    using Views = AccountCenterV3.Views;
+
     public class PasswordInputViewModel : BaseViewModel
     {
         private readonly MainViewModel _mainViewModel;
@@ -282,7 +283,7 @@ namespace AccountCenterV3.Views.ViewModels
                     AccountCenterManager.Instance.Logger.Warn("Password login flow returned a null response.");
                     trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(-1));
                     ErrorMessage = Views.Helpers.ErrorMessageResolver.ResolveNetworkError();
-                    failureResultCode = RegisterResultCode.NotAccessMainServer;
+                    failureResultCode = RegisterResultCode.REGISTER_RESULT_NO_NETWORK;
                     failureDebugReason = "Login result is null";
                 }
                 else if (result.Code == 200)
@@ -295,7 +296,7 @@ namespace AccountCenterV3.Views.ViewModels
                         trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(-1));
                         ErrorMessage = Views.Helpers.ErrorMessageResolver.ResolveNetworkError();
                         AccountCenterManager.Instance.Logger.Warn($"Login API returned success but did not include a valid AccessToken.");
-                        failureResultCode = RegisterResultCode.NotAccessMainServer;
+                        failureResultCode = RegisterResultCode.REGISTER_RESULT_NO_NETWORK;
                         failureDebugReason = "AccessToken is empty when code is 200";
                     }
                     else
@@ -325,7 +326,7 @@ namespace AccountCenterV3.Views.ViewModels
                                 {
                                     AccountCenterManager.Instance.Logger.Warn("Password login detected an existing upgraded account.");
                                     trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(401562));
-                                    failureResultCode = RegisterResultCode.AccountEmailExists;
+                                    failureResultCode = RegisterResultCode.REGISTER_RESULT_ACCOUNT_EXISTS;
                                     failureDebugReason = $"Error_401562";
                                     _mainViewModel.NavigateToIfCurrent(this, new AccountExistsViewModel(_mainViewModel, Email));
                                 }
@@ -334,7 +335,7 @@ namespace AccountCenterV3.Views.ViewModels
                             {
                                 AccountCenterManager.Instance.Logger.Warn("Password login upgrade inspection failed.");
                                 trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(-1));
-                                failureResultCode = RegisterResultCode.NotAccessMainServer;
+                                failureResultCode = RegisterResultCode.REGISTER_RESULT_NO_NETWORK;
                                 failureDebugReason = "InspectUserUpgradeStatus failed";
                                 _mainViewModel.NavigateToIfCurrent(this, new AccountExistsViewModel(_mainViewModel, Email)); // Fallback
                             }
@@ -350,23 +351,23 @@ namespace AccountCenterV3.Views.ViewModels
                 {
                     AccountCenterManager.Instance.Logger.Warn("Password login hit the PC limit.");
                     trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(401524));
-                    failureResultCode = RegisterResultCode.PCLimitReached;
+                    failureResultCode = RegisterResultCode.REGISTER_RESULT_PC_LIMITED;
                     failureDebugReason = $"Error_401524";
-                    AccountCenterManager.Instance?.ShowDeviceLimitExceededDialog(DeviceRegisterStatus.PCLimitReached);
+                    AccountCenterManager.Instance?.ShowDeviceLimitExceededDialog(DeviceRegisterStatus.PcLimitExceeded);
                 }
                 else if (result.Code == 401525)
                 {
                     AccountCenterManager.Instance.Logger.Warn("Password login hit the device limit.");
                     trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(401525));
-                    failureResultCode = RegisterResultCode.DeviceLimitReached;
+                    failureResultCode = RegisterResultCode.REGISTER_RESULT_DEVICE_LIMITED;
                     failureDebugReason = $"Error_401525";
-                    AccountCenterManager.Instance?.ShowDeviceLimitExceededDialog(DeviceRegisterStatus.DeviceLimitReached);
+                    AccountCenterManager.Instance?.ShowDeviceLimitExceededDialog(DeviceRegisterStatus.DeviceLimitExceeded);
                 }
                 else if (result.Code == 401562)
                 {
                     AccountCenterManager.Instance.Logger.Warn("Password login detected an existing account.");
                     trackResult(false, Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(401562));
-                    failureResultCode = RegisterResultCode.AccountEmailExists;
+                    failureResultCode = RegisterResultCode.REGISTER_RESULT_ACCOUNT_EXISTS;
                     failureDebugReason = $"Error_401562";
                     _mainViewModel.NavigateToIfCurrent(this, new AccountExistsViewModel(_mainViewModel, Email));
                 }
@@ -395,7 +396,7 @@ namespace AccountCenterV3.Views.ViewModels
             {
                 AccountCenterManager.Instance.Logger.Warn("Password login timed out.");
                 ErrorMessage = Views.Helpers.ErrorMessageResolver.ResolveTimeoutError();
-                failureResultCode = RegisterResultCode.Timeout;
+                failureResultCode = RegisterResultCode.REGISTER_RESULT_TIMEOUT;
                 failureDebugReason = "TaskCanceledException";
                 AccountCenterManager.Instance?.SafeFireGaEvent("AccountV3_UserLogin", "Result_ManualLogin", Views.Helpers.GaEventHelper.BuildSuccessFailLabels(false));
                 AccountCenterManager.Instance?.SafeFireGaEvent("AccountV3_EnterPasswordPage", "Trigger_Login", Views.Helpers.GaEventHelper.BuildTimedResultLabels(false, (stopwatch.ElapsedMilliseconds / 1000.0).ToString("F1"), Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(408)));
@@ -404,7 +405,7 @@ namespace AccountCenterV3.Views.ViewModels
             {
                 AccountCenterManager.Instance.Logger.Warn("Password login timed out.");
                 ErrorMessage = Views.Helpers.ErrorMessageResolver.ResolveTimeoutError();
-                failureResultCode = RegisterResultCode.Timeout;
+                failureResultCode = RegisterResultCode.REGISTER_RESULT_TIMEOUT;
                 failureDebugReason = "TimeoutException";
                 AccountCenterManager.Instance?.SafeFireGaEvent("AccountV3_UserLogin", "Result_ManualLogin", Views.Helpers.GaEventHelper.BuildSuccessFailLabels(false));
                 AccountCenterManager.Instance?.SafeFireGaEvent("AccountV3_EnterPasswordPage", "Trigger_Login", Views.Helpers.GaEventHelper.BuildTimedResultLabels(false, (stopwatch.ElapsedMilliseconds / 1000.0).ToString("F1"), Views.Helpers.ErrorMessageResolver.ResolveGaErrorLabel(408)));

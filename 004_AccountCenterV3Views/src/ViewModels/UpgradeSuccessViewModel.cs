@@ -226,7 +226,7 @@ namespace AccountCenterV3.Views.ViewModels
                 // SyncLoginState is reached only if the cache writes succeeded. Otherwise the
                 // outer catch logs the error and the account center state is left untouched.
                 AccountCenterManager.Instance.SyncLoginState(
-                    RegisterResultCode.Success,
+                    RegisterResultCode.REGISTER_RESULT_SUCCESS,
                     userInfo,
                     permissions,
                     data.AccessToken);

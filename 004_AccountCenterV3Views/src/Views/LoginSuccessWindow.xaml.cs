@@ -7,7 +7,7 @@ using System.Windows.Input;
 using AccountCenterV3.Services;
 using AccountCenterV3.Services.Interfaces;
 using AccountCenterV3.Services.Services;
-using AccountCenterV3.Utils.Logging;
+using AccountCenterV3.Models;
 using AccountCenterV3.Views.Languages;
 using AccountCenterV3.Views.Themes;
 using AccountCenterV3.Views.ViewModels;
@@ -419,7 +419,7 @@ namespace AccountCenterV3.Views.Views
         private void Manager_OnLoginStateChanged(object sender, LoginStateChangedEventArgs e)
         {
             // 处理silent login成功事件（ResultCode == 0）
-            if (e != null && e.ResultCode == RegisterResultCode.Success)
+            if (e != null && e.ResultCode == RegisterResultCode.REGISTER_RESULT_SUCCESS)
             {
                 // 检查是否是相同用户，避免重复刷新
                 var newEmail = e.UserInfo?.Email;

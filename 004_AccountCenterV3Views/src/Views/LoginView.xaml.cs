@@ -11,11 +11,9 @@ using AccountCenterV3.Services;
 using AccountCenterV3.Services.Clients;
 using AccountCenterV3.Services.Interfaces;
 using AccountCenterV3.Services.Helpers;
-using AccountCenterV3.Services.Factories;
 using AccountCenterV3.Services.Services;
 using AccountCenterV3.Utils;
 using AccountCenterV3.Utils.Helpers;
-using AccountCenterV3.Views.Extensions;
 using AccountCenterV3.Views.Languages;
 using AccountCenterV3.Views.Themes;
 using AccountCenterV3.Views.ViewModels;
@@ -411,7 +409,7 @@ public partial class LoginView : Window
     private void Manager_OnLoginStateChanged(object? sender, LoginStateChangedEventArgs e)
     {
         // Only the success code is acted on; other results leave the window as it is.
-        if (e == null || e.ResultCode != RegisterResultCode.实例化成功)
+        if (e == null || e.ResultCode != RegisterResultCode.REGISTER_RESULT_SUCCESS)
         {
             return;
         }
