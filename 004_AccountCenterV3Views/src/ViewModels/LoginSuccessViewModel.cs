@@ -11,6 +11,7 @@ using AccountCenterV3.Services.Services;
 using AccountCenterV3.Utils.Config;
 using AccountCenterV3.Utils.Helpers;
 using AccountCenterV3.Views.Helpers;
+using AccountCenterV3.Views.Languages;
 
 namespace AccountCenterV3.Views.ViewModels
 {
@@ -184,9 +185,12 @@ namespace AccountCenterV3.Views.ViewModels
             {
                 Privileges.Add(new PrivilegeInfoItem
                 {
-                    ExpiryDate = display?.ShowExpiryDate == false || permission.ExpireTime <= 0
+                    // ExpireTime is in Unix seconds; 0 means the permission never expires.
+                    ExpiryDate = display?.ShowExpiryDate == false
                         ? null
-                        : DateTimeOffset.FromUnixTimeSeconds(permission.ExpireTime).LocalDateTime.ToString("d", CultureInfo.CurrentCulture),
+                        : permission.ExpireTime <= 0
+                            ? LanguageManager.GetString("Lang_UserCenter_Permanent")
+                            : DateTimeOffset.FromUnixTimeSeconds(permission.ExpireTime).LocalDateTime.ToString("d", CultureInfo.CurrentCulture),
                     PcLimit = display?.ShowPcLimit == false ? null : $"{permission.Pcs}/{permission.TotalPcs}",
                     DeviceLimit = display?.ShowDeviceLimit == false ? null : $"{permission.Devices}/{permission.TotalDevices}"
                 });
