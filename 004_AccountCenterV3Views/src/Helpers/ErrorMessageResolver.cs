@@ -54,11 +54,10 @@ namespace AccountCenterV3.Views.Helpers
             if (code > 0)
             {
                 var resKey = $"Error_{code}";
-                // GetString returns the key itself when the resource is missing, so this value is
-                // never empty for a string resource. The fallbacks below only run when the
-                // resource holds a non-string value.
+                // GetString returns the key itself when the resource is missing; the server
+                // message is used then.
                 var localized = LanguageManager.GetString(resKey);
-                if (!string.IsNullOrEmpty(localized)) return localized;
+                if (!string.IsNullOrEmpty(localized) && localized != resKey) return localized;
             }
             if (!string.IsNullOrEmpty(serverMessage)) return serverMessage;
             return defaultMessage ?? ResolveNetworkError();
