@@ -21,7 +21,7 @@ namespace CommonRegister.Helpers
         {
             InitializeComponent();
 
-            this.DataContext = ViewModelLocator.Instance.LoginModel;
+            this.DataContext = ViewModelLocator.Instance.LogonViewModel;
         }
 
         #endregion

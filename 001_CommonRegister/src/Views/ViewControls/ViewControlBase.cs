@@ -31,6 +31,9 @@ namespace CommonRegister.Views.ViewControls
             // Null when the hosting window is not a DialogBase; derived OnViewLoad and
             // CloseParentWindow then throw.
             ParentWindow = Window.GetWindow(this) as DialogBase;
+            ViewModelBase.VMActionProcessStartedWithArg += VMOperateStarted;
+            ViewModelBase.VMActionProcessEnded += VMProcessEnded;
+            ViewModelBase.VMActionResult += VMResult;
 
             try
             {
@@ -69,6 +72,9 @@ namespace CommonRegister.Views.ViewControls
             {
                 // Subclass cleanup runs before the unload log line, so a failing cleanup is logged
                 // as an error instead.
+                ViewModelBase.VMActionProcessStartedWithArg -= VMOperateStarted;
+                ViewModelBase.VMActionProcessEnded -= VMProcessEnded;
+                ViewModelBase.VMActionResult -= VMResult;
                 this.OnviewUnloaded();
                 LogHelper.WriteLog(string.Format("View Unloaded.type={0}", this.GetType()));
 

@@ -1,0 +1,10 @@
+namespace CommonRegister.Helpers
+{
+    /// <summary>Where a purchase was started from, handed to the host's buy hook.</summary>
+    public enum EnumBuyType
+    {
+        AccountCenter,
+        Logon,
+        WebBrowser,
+    }
+}
