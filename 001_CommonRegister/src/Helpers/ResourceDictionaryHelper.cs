@@ -8,7 +8,7 @@ namespace CommonRegister.Helpers
 {
     /// <summary>
     /// Settings of the module's look and texts. Init merges the language dictionary
-    /// Languages/&lt;CurrentCulture&gt;.xaml (English when that culture has none) into the
+    /// src/Languages/&lt;CurrentCulture&gt;.xaml (English when that culture has none) into the
     /// application's resources; the host may override any key there.
     /// </summary>
     public static class ResourceDictionaryHelper
@@ -46,11 +46,11 @@ namespace CommonRegister.Helpers
             ResourceDictionary dictionary;
             try
             {
-                dictionary = new ResourceDictionary { Source = new Uri($"pack://application:,,,/CommonRegister;component/Languages/{CurrentCulture}.xaml") };
+                dictionary = new ResourceDictionary { Source = new Uri($"pack://application:,,,/CommonRegister;component/src/Languages/{CurrentCulture}.xaml") };
             }
             catch (Exception)
             {
-                dictionary = new ResourceDictionary { Source = new Uri("pack://application:,,,/CommonRegister;component/Languages/en-US.xaml") };
+                dictionary = new ResourceDictionary { Source = new Uri("pack://application:,,,/CommonRegister;component/src/Languages/en-US.xaml") };
             }
             Application.Current.Resources.MergedDictionaries.Insert(0, dictionary);
         }

@@ -23,6 +23,7 @@ namespace CommonRegister.Views
             SizeToContent = SizeToContent.Height;
             Background = Brushes.Transparent;
             var border = new Border { Background = Brushes.White };
+            border.SetBinding(Border.MarginProperty, new Binding("Padding") { Source = this });
             border.SetBinding(Border.CornerRadiusProperty, new Binding { Source = this, Path = new PropertyPath(CommonAttachedHelper.CornerRadiusProperty) });
             var grid = new Grid();
             grid.Children.Add(_presenter);

@@ -22,5 +22,10 @@ namespace CommonRegister.Views.ViewControls
             // view model.
             txtProduct.DataContext = Helpers.ResourceDictionaryHelper.ProductInfo;
         }
+
+        private void BtnClose_Click(object sender, RoutedEventArgs e)
+        {
+            CloseParentWindow();
+        }
     }
 }

@@ -59,6 +59,11 @@ namespace CommonRegister.Views.ViewControls
             this.OpenUrl(_url);
         }
        
+        protected void ButtonClose_Click(object sender, RoutedEventArgs e)
+        {
+            this.CloseParentWindow();
+        }
+
         protected void TextBlock_Buy_MouseDown(object sender, MouseButtonEventArgs e)
         {
             CommonUrlAction.OnOfficalBuyProduct(EnumBuyType.WebBrowser);

@@ -107,6 +107,8 @@ namespace CommonRegister.Views.ViewControls
         }
         protected virtual void OnviewUnloaded()
         {
+            // The view model learns which view closed by its name (accountRoot, logviewRoot).
+            (DataContext as ViewModelBase)?.ViewUnLoadedCommand.Execute(Name);
         }
         #endregion
         //////////////////////////////////////////////////////////////////////////
