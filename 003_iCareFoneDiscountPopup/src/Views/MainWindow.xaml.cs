@@ -26,8 +26,8 @@ namespace iCareFone.DiscountPopup.Views
             
             // 创建主视图模型并设置为窗口的数据上下文
             var mainViewModel = new MainViewModel();
-            // The window gets a MainViewModel, while the popup control gets its own
-            // DiscountPopupViewModel in InitializeSharedViewModel, so bindings inside the popup do
+            // The window gets a MainViewModel, while the popup control keeps its own
+            // DiscountPopupViewModel (see InitializeSharedViewModel), so bindings inside the popup do
             // not resolve against this object.
             DataContext = mainViewModel;
             
@@ -49,15 +49,16 @@ namespace iCareFone.DiscountPopup.Views
         /// </summary>
         private void InitializeSharedViewModel()
         {
-            // Built with no arguments, so the view model creates its own service instances rather
-            // than sharing the ones held by this window.
-            var viewModel = new DiscountPopupViewModel();
+            // The control's own view model, which its close and buy handlers, language and timer use.
+            var viewModel = (DiscountPopupViewModel)DiscountPopup.DataContext;
             
             // 只设置DiscountPopup控件的DataContext
             DiscountPopup.DataContext = viewModel;
 
             // 触发初始化
-            viewModel.WindowLoadedCommand.Execute(null);
+            // The product id is the first command-line argument; without one no plans are loaded.
+            var args = Environment.GetCommandLineArgs();
+            viewModel.WindowLoadedCommand.Execute(args.Length > 1 && int.TryParse(args[1], out var pid) ? pid : (object)null);
         }
 
         /// <summary>
