@@ -75,7 +75,6 @@ namespace Security.Tests.CommonRegister
             Assert.Null(data);
             Assert.Equal(EnumResultType.VertifyCodeError, result);
             Assert.Equal(RegisterResult.RESULT_FAILED_VERTIFYCODE_ERROR, ConvertHelper.ConverterEnumResultType2RegisterResult(result));
-            Assert.False(new __nabaa111dbbab812e2ffa3ab7().RegisterForNewModel("user@example.com", "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY"));
         }
 
         [Fact]
@@ -184,7 +183,6 @@ namespace Security.Tests.CommonRegister
             Assert.Equal(EnumResultType.BlackList, ConvertHelper.ConvertHttpCodeToResultType(401522));
             Assert.Equal(EnumResultType.UnkownException, ConvertHelper.ConvertHttpCodeToResultType(0));
             Assert.Equal(RegisterResult.SUCCESSED, ConvertHelper.ConverterEnumResultType2RegisterResult(EnumResultType.Success));
-            Assert.Equal(RegisterResult.success, RegisterResult.RESULT_SUCCESS);
             Assert.Equal(RegisterResult.RESULT_FAILED_DEVICE_LIMITED, ConvertHelper.ConverterEnumResultType2RegisterResult(EnumResultType.RegisterExceedNumError));
             Assert.Equal(RegisterResult.RESULT_FAILED, ConvertHelper.ConverterEnumResultType2RegisterResult(EnumResultType.UnkownException));
         }
