@@ -70,11 +70,11 @@ namespace CommonRegister.Views.ViewControls
         {
             try
             {
-                // Subclass cleanup runs before the unload log line, so a failing cleanup is logged
-                // as an error instead.
                 ViewModelBase.VMActionProcessStartedWithArg -= VMOperateStarted;
                 ViewModelBase.VMActionProcessEnded -= VMProcessEnded;
                 ViewModelBase.VMActionResult -= VMResult;
+                // Subclass cleanup runs before the unload log line, so a failing cleanup is logged
+                // as an error instead.
                 this.OnviewUnloaded();
                 LogHelper.WriteLog(string.Format("View Unloaded.type={0}", this.GetType()));
 
