@@ -31,6 +31,9 @@ namespace CommonRegister.Views.ViewControls
             // Null when the hosting window is not a DialogBase; derived OnViewLoad and
             // CloseParentWindow then throw.
             ParentWindow = Window.GetWindow(this) as DialogBase;
+            ViewModelBase.VMActionProcessStartedWithArg += VMOperateStarted;
+            ViewModelBase.VMActionProcessEnded += VMProcessEnded;
+            ViewModelBase.VMActionResult += VMResult;
 
             try
             {
@@ -67,6 +70,9 @@ namespace CommonRegister.Views.ViewControls
         {
             try
             {
+                ViewModelBase.VMActionProcessStartedWithArg -= VMOperateStarted;
+                ViewModelBase.VMActionProcessEnded -= VMProcessEnded;
+                ViewModelBase.VMActionResult -= VMResult;
                 // Subclass cleanup runs before the unload log line, so a failing cleanup is logged
                 // as an error instead.
                 this.OnviewUnloaded();
@@ -101,6 +107,8 @@ namespace CommonRegister.Views.ViewControls
         }
         protected virtual void OnviewUnloaded()
         {
+            // The view model learns which view closed by its name (accountRoot, logviewRoot).
+            (DataContext as ViewModelBase)?.ViewUnLoadedCommand.Execute(Name);
         }
         #endregion
         //////////////////////////////////////////////////////////////////////////
