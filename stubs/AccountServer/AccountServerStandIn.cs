@@ -190,6 +190,10 @@ namespace AccountServer
             {
                 answer = Fail(400, "malformed request");
             }
+            catch (Exception exception)
+            {
+                answer = Fail(500, exception.Message);
+            }
             var bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
             try
             {
