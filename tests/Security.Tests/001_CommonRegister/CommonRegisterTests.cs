@@ -1,80 +1,202 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using AccountServer;
+using CommonRegister;
 using CommonRegister.Enums;
 using CommonRegister.Helpers;
 using CommonRegister.HelpersInternal;
-using CommonRegister.Models;
 using CommonRegister.Models.HttpJsons;
 using CommonRegisterShared.Models.HttpJsons;
+using CommonRegister.ViewModels;
+using CommonRegister.ViewModels.NewRegister;
 using DllWrapper.Register;
 using Xunit;
 
 namespace Security.Tests.CommonRegister
 {
     /// <summary>
-    /// 001's account jobs below their view models. LogonViewModel and NewRegisterBuyHelper hold WPF
-    /// types in their fields, so Mono cannot load them: these tests run the rest of each job (the
-    /// module's own transport, envelope, result mapping, registry and format checks) against the
-    /// account server stand-in on 127.0.0.1.
+    /// 001's account jobs through NewRegisterBuyHelper and the shared view models of
+    /// ViewModelLocator, as the host and the views call them, against the account server stand-in
+    /// on 127.0.0.1 (AccountDomain). The licence server refuses every code, so a signed-in account
+    /// is written behind that check by the test. LogonViewModel.RegisterDevices and AddUsedTimes
+    /// call Dispatcher.Invoke(Action), which Mono's WindowsBase lacks, so Mono cannot compile them:
+    /// the device-limit and used-times tests send their requests through the module's transport
+    /// (HttpClientHelper) and run the rest of those jobs through NewRegisterBuyHelper.
     /// </summary>
     public class CommonRegisterTests : IDisposable
     {
         private const int Pid = 1001;
+        private const string Email = "user@example.com";
+        private const string Code = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-1234567";
         private readonly AccountServerStandIn _server = new AccountServerStandIn();
-        private readonly string _domain;
+        private readonly BlockingCollection<Tuple<RegisterResult, RegisterInfoModel>> _told = new BlockingCollection<Tuple<RegisterResult, RegisterInfoModel>>();
         private readonly string _path = @"Software\CommonRegisterTests\" + Guid.NewGuid().ToString("N");
 
         public CommonRegisterTests()
+        {
+            WpfTypeLoad.Allow();
+            Start();
+        }
+
+        /// <summary>Apart from the constructor, so that Mono compiles it after the placeholders are there.</summary>
+        private void Start()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             _server.Start(port);
-            _domain = "http://127.0.0.1:" + port;
-            _server.AddAccount("user@example.com", "Secret123");
+            _server.AddAccount(Email, "Secret123");
+            NewRegisterBuyHelper.AccountDomain = "http://127.0.0.1:" + port;
+            RegEditHelper.ProductInfoPath = _path;
+            ResourceDictionaryHelper.ProductInfo.ProductID = Pid;
+            CommonUrlAction.OnRegisterStateChanged = (result, info) => _told.Add(Tuple.Create(result, info));
+            Logon.Model.UserInfo = null;
         }
 
         public void Dispose()
         {
+            CommonUrlAction.OnRegisterStateChanged = (result, info) => { };
+            Logon.Model.UserInfo = null;
             _server.Stop();
             Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(_path, false);
         }
 
-        /// <summary>The module's own request and envelope reading, as HttpClientHelper.Request runs them.</summary>
-        private class Transport : HttpClientHelper
+        private static LogonViewModel Logon => ViewModelLocator.Instance.LogonViewModel;
+
+        private string Saved => RegEditHelper.GetRegistryData(_path, RegEditHelper.ReginfoKey);
+
+        /// <summary>The account a successful login would leave, with a session the stand-in knows.</summary>
+        private LogonResponseData SignInBehindTheLicenceCheck()
         {
-            public static T Call<T>(string method, string domain, string api, object body, string token, out EnumResultType result)
+            var user = new LogonResponseData { uid = "7", email = Email, access_token = _server.CreateSession(Email, Pid), Password = Code, RegisterPCID = ConvertHelper.GetComputerUUID() };
+            Logon.Model.UserInfo = user;
+            return user;
+        }
+
+        private Tuple<RegisterResult, RegisterInfoModel> Told()
+        {
+            Assert.True(_told.TryTake(out var told, 15000), "the host was not told");
+            return told;
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 150 && !done(); i++)
             {
-                var headers = new Dictionary<string, string> { { "Content-Type", "application/json" } };
-                if (token != null)
-                {
-                    headers.Add("Authorization", "Bearer " + token);
-                }
-                string url = CombineUrl(domain, api);
-                string answer = method == "POST" ? Post(url, ConvertHelper.SerializeObject(body), headers) : Get(url, string.Empty, headers);
-                T data = GetData<T>(answer, out int status);
-                result = (EnumResultType)ConvertHelper.ConvertHttpCode(status);
-                return data;
+                Thread.Sleep(100);
             }
+            Assert.True(done());
         }
 
         [Fact]
-        public void LoginWithAWellFormedCodeIsRefusedAndTheHostIsToldTheCodeFailed()
+        public void LoginWithAWellFormedCodeIsRefusedByTheLicenceServerAndTheHostIsToldTheCodeFailed()
         {
-            string code = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY-1234567";
-            Assert.True(CodeHelper.IsNewVertifyCode(code) && CodeHelper.QuickCheckSN(code));
-            var login = new LogonRequestJson { pid = Pid, username = "user@example.com", password = code.ToUpper(), uuid = ConvertHelper.GetComputerUUID(), equipment = "Windows" };
+            Assert.False(NewRegisterBuyHelper.AotoRegisterAccountSystem(Email, Code));
 
-            var data = Transport.Call<LogonResponseData>("POST", _domain, AccountApi.LoginApi, login, null, out var result);
+            var told = Told();
+            Assert.Equal(RegisterResult.RESULT_FAILED_VERTIFYCODE_ERROR, told.Item1);
+            Assert.Equal(Email, told.Item2.RegisterEmail);
+            Assert.False(NewRegisterBuyHelper.IsRegisted);
+            Assert.Null(Saved);
+        }
 
-            Assert.Null(data);
-            Assert.Equal(EnumResultType.VertifyCodeError, result);
-            Assert.Equal(RegisterResult.RESULT_FAILED_VERTIFYCODE_ERROR, ConvertHelper.ConverterEnumResultType2RegisterResult(result));
+        [Fact]
+        public void AutoLogonSignsInAgainWithTheRegistrationSavedOnThisMachineOnly()
+        {
+            var saved = new LogonResponseData { uid = "7", email = Email, access_token = "token", Password = Code, RegisterPCID = ConvertHelper.GetComputerUUID() };
+            RegEditHelper.SetRegistryData(_path, RegEditHelper.ReginfoKey, ConvertHelper.EncryptObject(saved));
+            NewRegisterBuyHelper.AutoLogon();
+
+            var told = Told();
+            Assert.Equal(RegisterResult.RESULT_FAILED_VERTIFYCODE_ERROR, told.Item1);
+            Assert.Equal(Email, told.Item2.RegisterEmail);
+            Assert.False(NewRegisterBuyHelper.IsRegisted);
+
+            saved.RegisterPCID = "another-machine";
+            RegEditHelper.SetRegistryData(_path, RegEditHelper.ReginfoKey, ConvertHelper.EncryptObject(saved));
+            NewRegisterBuyHelper.AutoLogon();
+            Assert.Null(NewRegisterBuyHelper.UserInfo);
+            Assert.Null(Saved);
+            Assert.False(_told.TryTake(out _, 500));
+        }
+
+        [Fact]
+        public void AccountCentreLoadsAuthOrdersAndPermissionsOfTheSession()
+        {
+            var user = SignInBehindTheLicenceCheck();
+            _server.GrantPermission(Email, Pid, 4102444800, 5);
+            _server.GrantOrder(Email, "Licence", 9.9f, "USD");
+            AccountInfoViewModel account = ViewModelLocator.Instance.AccountInfoViewModel;
+            account.Orders = null;
+            account.Permissions = null;
+
+            Logon.GetAccountInfos();
+
+            WaitFor(() => account.Orders != null && account.Permissions != null && user.auth.expire_time != 0);
+            Assert.Equal(4102444800UL, NewRegisterBuyHelper.UserInfo.auth.expire_time);
+            Assert.Equal(5, NewRegisterBuyHelper.UserInfo.auth.total_times);
+            Assert.Equal("Licence", account.Orders.Single().goods_name);
+            Assert.Equal(Pid, account.Permissions.Single().pid);
+        }
+
+        /// <summary>The headers that RegisterDevices and AddUsedTimes send.</summary>
+        private static Dictionary<string, string> Bearer(LogonResponseData user)
+        {
+            return new Dictionary<string, string> { { "Content-Type", "application/json" }, { "Authorization", "Bearer " + user.access_token } };
+        }
+
+        [Fact]
+        public void NewDevicesAreRegisteredUntilTheDeviceLimit()
+        {
+            _server.SetLimits(Email, -1, 1);
+            var user = SignInBehindTheLicenceCheck();
+
+            int result = HttpClientHelper.Post<DeviceRegisterResponseData>(AccountApi.DeviceRegisterApi, new DeviceRegisterRequestJson { devices = new[] { "device-1" } }, data => user.auth = data.auth, Bearer(user));
+            Assert.Equal(0, result);
+            Assert.Equal(1, NewRegisterBuyHelper.UserInfo.auth.used_devices);
+            RegEditHelper.AddRegisteryDevice(_path, ConvertHelper.ToBase64String(user.uid), "device-1");
+            Assert.True(NewRegisterBuyHelper.ExistDeviceID("device-1"));
+            Assert.False(NewRegisterBuyHelper.IsExceedDeviceLimit(new[] { "device-1" }));
+
+            result = HttpClientHelper.Post<DeviceRegisterResponseData>(AccountApi.DeviceRegisterApi, new DeviceRegisterRequestJson { devices = new[] { "device-2" } }, data => user.auth = data.auth, Bearer(user));
+            Assert.Equal(EnumResultType.RegisterExceedNumError, (EnumResultType)result);
+            Assert.Equal(1, NewRegisterBuyHelper.UserInfo.auth.used_devices);
+            Logon.Model.UserInfo = null;
+            Assert.True(NewRegisterBuyHelper.IsExceedDeviceLimit(new[] { "device-1" }));
+        }
+
+        [Fact]
+        public void UsedTimesAreConsumedOnTheServerAndTheAuthIsRefreshed()
+        {
+            Assert.Equal(EnumResultType.VertifyFailed, NewRegisterBuyHelper.AddUsedTimes(1));
+            var user = SignInBehindTheLicenceCheck();
+
+            _server.GrantPermission(Email, Pid, 0, 2);
+            int result = HttpClientHelper.Post<EquityConsumptionResponse>(AccountApi.UserConsumeApi, new EquityConsumptionRequest(Pid, ConsumeType.Times, 2), data => NewRegisterBuyHelper.RefreshAuth(user.access_token), Bearer(user));
+
+            Assert.Equal(0, result);
+            Assert.Equal(2, NewRegisterBuyHelper.UserInfo.auth.used_times);
+            Assert.Equal(2, NewRegisterBuyHelper.UserInfo.auth.total_times);
+        }
+
+        [Fact]
+        public void LogoutForgetsTheSignedInAndTheSavedAccount()
+        {
+            var user = SignInBehindTheLicenceCheck();
+            RegEditHelper.SetRegistryData(_path, RegEditHelper.ReginfoKey, ConvertHelper.EncryptObject(user));
+            Assert.True(NewRegisterBuyHelper.IsRegisted);
+
+            NewRegisterBuyHelper.LogoutAndClearAccountInfo();
+
+            Assert.False(NewRegisterBuyHelper.IsRegisted);
+            Assert.Null(NewRegisterBuyHelper.GetCachedUserInfoFromRegedit());
+            Assert.Null(Saved);
         }
 
         [Fact]
@@ -85,92 +207,6 @@ namespace Security.Tests.CommonRegister
             Assert.False(CodeHelper.IsOldVertifyCode("ABCDE-FGHIJ-KLMNO-PQRST-UVWX*"));
             Assert.False(CodeHelper.QuickCheckSN("ABCDEFGHIJKLMNOPQRSTUVWXYZ12345!"));
             Assert.False(CodeHelper.IsNewVertifyCode("short"));
-        }
-
-        [Fact]
-        public void SavedRegistrationIsReadBackBoundToThisMachineAndLogoutClearsIt()
-        {
-            string uuid = ConvertHelper.GetComputerUUID();
-            Assert.False(string.IsNullOrEmpty(uuid));
-            Assert.Equal(uuid, ConvertHelper.GetComputerUUID());
-            var saved = new LogonResponseData { uid = "7", email = "user@example.com", access_token = "token", Password = "ABCDEFGHIJKLMNOPQRSTUVWXYZ123456", RegisterPCID = uuid };
-            RegEditHelper.SetRegistryData(_path, RegEditHelper.ReginfoKey, ConvertHelper.EncryptObject(saved));
-
-            string stored = RegEditHelper.GetRegistryData(_path, RegEditHelper.ReginfoKey);
-            Assert.NotEqual(stored, ConvertHelper.Decrypt(stored));
-            var model = new LogonModel { UserInfo = ConvertHelper.DecrypteObject<LogonResponseData>(stored) };
-            Assert.Equal(uuid, model.UserInfo.RegisterPCID);
-            Assert.True(model.IsRegisted);
-            Assert.Equal("plain", ConvertHelper.Decrypt("plain"));
-
-            RegEditHelper.DeleteRegistryData(_path, new List<string> { RegEditHelper.ReginfoKey });
-            Assert.Null(RegEditHelper.GetRegistryData(_path, RegEditHelper.ReginfoKey));
-            model.UserInfo = null;
-            Assert.False(model.IsRegisted);
-        }
-
-        [Fact]
-        public void AccountCentreLoadsAuthOrdersAndPermissionsOfTheSession()
-        {
-            string token = _server.CreateSession("user@example.com", Pid);
-            var unpaid = Transport.Call<AccountPermissionsResponseData>("GET", _domain, AccountApi.ProductsPermissionsApi, null, token, out var result);
-            Assert.Equal(EnumResultType.Success, result);
-            Assert.Empty(unpaid.products);
-            Assert.Empty(Transport.Call<AccountOrdersResponseData>("GET", _domain, AccountApi.OrdersApi, null, token, out _).orders);
-
-            _server.GrantPermission("user@example.com", Pid, 4102444800, 5);
-            _server.GrantOrder("user@example.com", "Licence", 9.9f, "USD");
-            var auth = Transport.Call<LogonResponseData>("GET", _domain, AccountApi.RefreshAuthApi, null, token, out result).auth;
-            var orders = Transport.Call<AccountOrdersResponseData>("GET", _domain, AccountApi.OrdersApi, null, token, out _).orders;
-            var products = Transport.Call<AccountPermissionsResponseData>("GET", _domain, AccountApi.ProductsPermissionsApi, null, token, out _).products;
-
-            Assert.Equal(EnumResultType.Success, result);
-            Assert.Equal(4102444800UL, auth.expire_time);
-            Assert.False(auth.IsExpired);
-            Assert.False(auth.Equals(new LogonAuthData()));
-            Assert.Equal("Licence", orders.Single().goods_name);
-            Assert.Equal(Pid, products.Single().pid);
-            Transport.Call<LogonResponseData>("GET", _domain, AccountApi.RefreshAuthApi, null, "expired", out result);
-            Assert.Equal(EnumResultType.UnkownException, result);
-        }
-
-        [Fact]
-        public void NewDevicesAreRegisteredUntilTheLimitWhichReadsAsTheDeviceLimitDialog()
-        {
-            _server.SetLimits("user@example.com", -1, 1);
-            string token = _server.CreateSession("user@example.com", Pid);
-            string key = ConvertHelper.ToBase64String("7");
-            string[] known = RegEditHelper.GetRegistryDevices(_path, key, true);
-            string[] fresh = new[] { "device-1" }.Except(known).ToArray();
-
-            var registered = Transport.Call<DeviceRegisterResponseData>("POST", _domain, AccountApi.DeviceRegisterApi, new DeviceRegisterRequestJson { devices = fresh }, token, out var result);
-            Assert.Equal(EnumResultType.Success, result);
-            Assert.Equal(1, registered.auth.used_devices);
-            RegEditHelper.AddRegisteryDevice(_path, key, "device-1");
-            Assert.Equal(new[] { "device-1" }, Transport.Call<DeviceQueryRequestData>("GET", _domain, AccountApi.DeviceQueryApi, null, token, out _).devices);
-
-            Transport.Call<DeviceRegisterResponseData>("POST", _domain, AccountApi.DeviceRegisterApi, new DeviceRegisterRequestJson { devices = new[] { "device-2" } }, token, out result);
-            Assert.Equal(EnumResultType.RegisterExceedNumError, result);
-            Assert.Equal(200016, (int)result);
-            Assert.Equal(new[] { "device-1" }, RegEditHelper.GetRegistryDevices(_path, key, true));
-            Assert.Null(RegEditHelper.GetRegistryDevices(_path, ConvertHelper.ToBase64String("old-code"), false));
-            RegEditHelper.RemoveRegistryDevices(_path, key, "device-1");
-            Assert.Empty(RegEditHelper.GetRegistryDevices(_path, key, true));
-        }
-
-        [Fact]
-        public void UsedTimesAreConsumedOnTheServerOnlyWithinTheBoughtQuota()
-        {
-            string token = _server.CreateSession("user@example.com", Pid);
-            Transport.Call<EquityConsumptionResponse>("POST", _domain, AccountApi.UserConsumeApi, new EquityConsumptionRequest(Pid, ConsumeType.Times, 1), token, out var result);
-            Assert.NotEqual(EnumResultType.Success, result);
-
-            _server.GrantPermission("user@example.com", Pid, 0, 2);
-            Transport.Call<EquityConsumptionResponse>("POST", _domain, AccountApi.UserConsumeApi, new EquityConsumptionRequest(Pid, ConsumeType.Times, 2), token, out result);
-            var auth = Transport.Call<LogonResponseData>("GET", _domain, AccountApi.RefreshAuthApi, null, token, out _).auth;
-            Assert.Equal(EnumResultType.Success, result);
-            Assert.Equal(2, auth.used_times);
-            Assert.Equal(0, auth.total_times - auth.used_times);
         }
 
         [Fact]

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Reflection.Emit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Mono has no WPF. Classes that keep WPF types in their fields (a Window, a TextBox, a
+    /// Visibility) cannot load without those types, even where no window is made; this hands Mono
+    /// types of those names in placeholder PresentationCore and PresentationFramework assemblies
+    /// when the real ones cannot be found. They are empty but for Application.Current, which is
+    /// null; other WPF members still cannot be called.
+    /// </summary>
+    internal static class WpfTypeLoad
+    {
+        private static readonly Dictionary<string, Assembly> placeholders = new Dictionary<string, Assembly>();
+
+        internal static void Allow()
+        {
+            lock (placeholders)
+            {
+                if (placeholders.Count > 0) { return; }
+                ModuleBuilder core = Placeholder("PresentationCore");
+                EnumBuilder visibility = core.DefineEnum("System.Windows.Visibility", TypeAttributes.Public, typeof(int));
+                visibility.DefineLiteral("Visible", 0);
+                visibility.DefineLiteral("Hidden", 1);
+                visibility.DefineLiteral("Collapsed", 2);
+                visibility.CreateType();
+                ModuleBuilder framework = Placeholder("PresentationFramework");
+                framework.DefineType("System.Windows.Window", TypeAttributes.Public).CreateType();
+                framework.DefineType("System.Windows.Controls.TextBox", TypeAttributes.Public).CreateType();
+                framework.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public).CreateType();
+                framework.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
+                // No WPF application runs here: Application.Current is null, and the code's own null checks skip what needs one.
+                TypeBuilder application = framework.DefineType("System.Windows.Application", TypeAttributes.Public);
+                ReturnNull(application.DefineMethod("get_Current", MethodAttributes.Public | MethodAttributes.Static, application, Type.EmptyTypes));
+                ReturnNull(application.DefineMethod("TryFindResource", MethodAttributes.Public, typeof(object), new[] { typeof(object) }));
+                application.CreateType();
+                AppDomain.CurrentDomain.AssemblyResolve += (s, e) => placeholders.TryGetValue(new AssemblyName(e.Name).Name, out Assembly placeholder) ? placeholder : null;
+            }
+        }
+
+        private static void ReturnNull(MethodBuilder method)
+        {
+            ILGenerator il = method.GetILGenerator();
+            il.Emit(OpCodes.Ldnull);
+            il.Emit(OpCodes.Ret);
+        }
+
+        private static ModuleBuilder Placeholder(string name)
+        {
+            AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Run);
+            placeholders[name] = builder;
+            return builder.DefineDynamicModule(name);
+        }
+    }
+}
