@@ -157,7 +157,8 @@ namespace IxdeNia.Services
         {
             Task.Factory.StartNew(() =>
             {
-                LYPayError error = LYPayError.ERROR_SUCCEED;
+                // Only a reply for this cart with status 3 confirms the payment.
+                LYPayError error = LYPayError.ERROR_PAY;
                 OrderInformation orderInfo = null;
                 // Polls at most 20 times with a 5 s pause after each attempt, so roughly 100 s
                 // pass before the callback fires with the last error seen.
@@ -170,6 +171,9 @@ namespace IxdeNia.Services
                     Dictionary<string, string> headers = new Dictionary<string, string>();
                     headers.Add("lang", "zh-cn");
 
+                    // A failed or unreadable reply is logged and counts as one unanswered poll.
+                    try
+                    {
                     string response = HttpHelper.Instance.Get(url, headers);
                     JObject obj = JObject.Parse(response);
                     if (obj.ContainsKey("code") && obj["code"].Value<int>() == 200 && obj.ContainsKey("data"))
@@ -195,6 +199,7 @@ namespace IxdeNia.Services
                             // polling, recording an error that a later response may overwrite.
                             if (status == 3)
                             {
+                                error = LYPayError.ERROR_SUCCEED;
                                 break;
                             }
                             else if (status == 5)
@@ -206,6 +211,11 @@ namespace IxdeNia.Services
                                 error = LYPayError.ERROR_PAY;
                             }
                         }
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        AidedBase.LogProt?.Error("polling order failed", ex);
                     }
                     Thread.Sleep(5000);
                 }
@@ -231,6 +241,10 @@ namespace IxdeNia.Services
         {
             return Task.Run(() =>
             {
+                // Any exception, such as a missing SDK library, ends the payment through the
+                // callback.
+                try
+                {
                 string appInfoJson = JsonConvert.SerializeObject(_evritraAppInfo);
                 // The device id is fetched again on every purchase attempt, and CreateOrder and
                 // PayOrder read it from the field.
@@ -262,7 +276,16 @@ namespace IxdeNia.Services
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     AidedBase.LogProt?.Info("start pay order {0}", payParam.GoodsCode);
-                    payResult = PayOrder(payParam);
+                    try
+                    {
+                        payResult = PayOrder(payParam);
+                    }
+                    catch (Exception ex)
+                    {
+                        AidedBase.LogProt?.Error("pay order failed", ex);
+                        payCallback?.Invoke(LYPayError.ERROR_PAY, null);
+                        return;
+                    }
                     AidedBase.LogProt?.Info("pay order {0} result = {1}", payParam.GoodsCode, payResult);
                     if (payResult != LYSDKError.PAYCOMPLETED)
                     {
@@ -288,6 +311,12 @@ namespace IxdeNia.Services
                         });
                     }
                 }));
+                }
+                catch (Exception ex)
+                {
+                    AidedBase.LogProt?.Error("start pay failed", ex);
+                    payCallback?.Invoke(LYPayError.UNKNOWN, null);
+                }
             });
         }
 

@@ -1492,7 +1492,7 @@ namespace IxdeNia.ViewModels
                                                 return;
                                             }
                                             //启动乐划SDK的异步支付
-                                            instance.StartPayAsync(UserPhoneStr, PhoneVerifyCode, (r, order) =>
+                                            instance.StartPayAsync(phoneData, PhoneVerifyCode, (r, order) =>
                                             {
 
                                                 switch (r)
