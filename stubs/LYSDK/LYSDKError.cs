@@ -6,7 +6,6 @@ namespace IxdeNia.Services
         ERRCODE_SUCCESS = 0,
         ERRCODE_PARAM = 1,
         PAYCANCEL = 2,
-        PAYCOMPLETED = 3,
-        PAYFAILED = 4
+        PAYCOMPLETED = 3
     }
 }
