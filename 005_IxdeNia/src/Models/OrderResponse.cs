@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace IxdeNia.Models
 {
     /// <summary>
-    /// 360扫码下单接口（/v1/sanliuling/qrcode）的回复
+    /// 360支付下单（官网购物车 /v1/cart）的回复
     /// </summary>
     public class OrderResponse
     {

@@ -10,7 +10,7 @@ using IxdeNia.Models;
 namespace IxdeNia.Services
 {
     /// <summary>
-    /// 360扫码支付：向官网 /v1/sanliuling/qrcode 下单，再由360支付SDK生成二维码并等待支付结果
+    /// 360扫码支付：向官网购物车 /v1/cart 下单（回复带给SDK的订单 body），再由360支付SDK生成二维码并等待支付结果
     /// </summary>
     public class SDK360_PayServer
     {
@@ -103,7 +103,7 @@ namespace IxdeNia.Services
                     { "discount_code", _discountCode }
                 };
                 Dictionary<string, string> headers = new Dictionary<string, string> { { "lang", "zh-cn" } };
-                string response = HttpHelper.Instance.PostJson(ApiUrlServer.GetApiUrl(ApiType.POST_QRCODE), paramenter, headers);
+                string response = HttpHelper.Instance.PostJson(ApiUrlServer.GetApiUrl(ApiType.GET_ORDER), paramenter, headers);
                 ProductInfo = JsonConvert.DeserializeObject<OrderResponse>(response);
                 if (ProductInfo == null)
                 {

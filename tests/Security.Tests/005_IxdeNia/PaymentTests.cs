@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using global::IxdeNia.Helpers;
 using global::IxdeNia.Helpers.Context;
 using global::IxdeNia.Models;
 using global::IxdeNia.Services;
+using TS.Base;
 using Xunit;
 
 namespace Security.Tests.IxdeNia
@@ -66,6 +70,31 @@ namespace Security.Tests.IxdeNia
 
             Assert.StartsWith("data:image/png;base64,", qrcode);
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, new[] { png[0], png[1], png[2], png[3] });
+        }
+
+        [Fact]
+        public void QrPaymentWaitReportsTheOrderAsUnpaidAndEndsWhenThePageCancelsIt()
+        {
+            SDK360_PayServer server = SDK360_PayServer.Instance;
+            PayOrderInfo orderInfo;
+            uint ticket = SDK360Pay.CreateOrder("{\"order_no\":\"A1\",\"amount\":9900}", out orderInfo);
+            typeof(SDK360_PayServer).GetField("_ticket", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, ticket);
+            List<PayStatus> statuses = new List<PayStatus>();
+            SDK360_PayServer.PaymentStatusChangedHandler handler = (t, status) => { if (t == ticket) statuses.Add(status); };
+            server.PaymentStatusChanged += handler;
+            try
+            {
+                Task wait = Task.Run(() => server.WaitAsyncPaymentResult());
+                Thread.Sleep(1500);
+                server.CancelOrder();
+
+                Assert.True(wait.Wait(5000));
+                Assert.Equal("WaitPay,Cancelled", string.Join(",", statuses));
+            }
+            finally
+            {
+                server.PaymentStatusChanged -= handler;
+            }
         }
     }
 }
