@@ -30,7 +30,7 @@ namespace IxdeNia.Services
         /// <summary>
         /// 宿主选择了360支付渠道（InitializeEnv）
         /// </summary>
-        public static bool IsEnvInitialized { get; internal set; }
+        public static bool IsEnvInitialized { get; private set; }
 
         public static SDK360_PayServer Instance { get; } = new SDK360_PayServer();
 
