@@ -31,6 +31,7 @@ namespace Security.Tests
                 framework.DefineType("System.Windows.Window", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Controls.TextBox", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public).CreateType();
+                framework.DefineType("System.Windows.Controls.Grid", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
                 // No WPF application runs here: Application.Current is null, and the code's own null checks skip what needs one.
                 TypeBuilder application = framework.DefineType("System.Windows.Application", TypeAttributes.Public);

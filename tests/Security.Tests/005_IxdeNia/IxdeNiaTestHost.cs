@@ -1,16 +1,13 @@
 using System;
 using System.Net;
 using System.Reflection;
-using System.Reflection.Emit;
 
 namespace Security.Tests.IxdeNia
 {
     /// <summary>
     /// Lets 005's classes load under Mono and sends their fixed hosts to a local server.
-    /// Mono loads the type of every field of a class; TSChinesePurchaseBaseHelper (read by ApiUrlServer)
-    /// and the pay page name window types, and PresentationFramework is not there. The assembly given
-    /// here in its place holds only those type names and an Application.Current that is null, as in a
-    /// process with no WPF application: nothing of WPF runs.
+    /// TSChinesePurchaseBaseHelper (read by ApiUrlServer) and the pay page name window types in their
+    /// fields: WpfTypeLoad hands Mono those names.
     /// </summary>
     internal static class IxdeNiaTestHost
     {
@@ -22,12 +19,10 @@ namespace Security.Tests.IxdeNia
         };
 
         private static readonly Redirect Creator = new Redirect();
-        private static Assembly _windowTypes;
 
         static IxdeNiaTestHost()
         {
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
-                args.Name.StartsWith("PresentationFramework,", StringComparison.Ordinal) ? WindowTypes(args.Name) : null;
+            WpfTypeLoad.Allow();
             foreach (string host in Hosts)
             {
                 WebRequest.RegisterPrefix(host, Creator);
@@ -49,31 +44,6 @@ namespace Security.Tests.IxdeNia
             global::IxdeNia.Services.Evritra_PayServer.IsEnvInitialized = false;
             typeof(global::IxdeNia.Helpers.TSChinesePurchaseBaseHelper).GetField("_paymentType", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, global::IxdeNia.Models.PaymentType.Default);
-        }
-
-        private static Assembly WindowTypes(string name)
-        {
-            lock (Hosts)
-            {
-                if (_windowTypes == null)
-                {
-                    AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Run);
-                    ModuleBuilder module = assembly.DefineDynamicModule("PresentationFramework");
-                    foreach (string type in new[] { "System.Windows.Window", "System.Windows.Controls.TextBox", "System.Windows.Controls.Grid" })
-                    {
-                        module.DefineType(type, TypeAttributes.Public | TypeAttributes.Class).CreateType();
-                    }
-                    TypeBuilder application = module.DefineType("System.Windows.Application", TypeAttributes.Public | TypeAttributes.Class);
-                    MethodBuilder current = application.DefineMethod("get_Current", MethodAttributes.Public | MethodAttributes.Static | MethodAttributes.SpecialName, application, Type.EmptyTypes);
-                    ILGenerator il = current.GetILGenerator();
-                    il.Emit(OpCodes.Ldnull);
-                    il.Emit(OpCodes.Ret);
-                    application.DefineProperty("Current", PropertyAttributes.None, application, Type.EmptyTypes).SetGetMethod(current);
-                    application.CreateType();
-                    _windowTypes = assembly;
-                }
-                return _windowTypes;
-            }
         }
 
         private sealed class Redirect : IWebRequestCreate
