@@ -19,17 +19,7 @@ namespace AccountCenterV3.Services.Clients
     {
         private static readonly HttpClient SharedHttpClient = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
-        private readonly TimeSpan _timeout;
-
-        public ApiClient()
-            : this(TimeSpan.FromSeconds(30))
-        {
-        }
-
-        internal ApiClient(TimeSpan timeout)
-        {
-            _timeout = timeout;
-        }
+        private readonly TimeSpan _timeout = TimeSpan.FromSeconds(30);
 
         public async Task<T> GetAsync<T>(string url, IDictionary<string, string> headers = null, CancellationToken cancellationToken = default(CancellationToken))
         {

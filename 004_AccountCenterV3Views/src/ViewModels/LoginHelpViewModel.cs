@@ -13,14 +13,8 @@ namespace AccountCenterV3.Views.ViewModels
         public LoginHelpViewModel(MainViewModel mainViewModel, string email)
         {
             _mainViewModel = mainViewModel;
-            Email = email;
             BackCommand = new RelayCommand(ExecuteBack);
         }
-
-        /// <summary>
-        /// The address typed on the page that opened the help.
-        /// </summary>
-        public string Email { get; }
 
         public ICommand BackCommand { get; }
 
