@@ -15,18 +15,12 @@ namespace CommonRegister.Helpers
 
         public static string GetRegistryData(string path, string name)
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
-            {
-                return key?.GetValue(name)?.ToString();
-            }
+            return TS.Common.Helper.RegistryHelper.GetRegistryData(Registry.CurrentUser, path, name);
         }
 
         public static void SetRegistryData(string path, string name, string value)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
-            {
-                key.SetValue(name, value);
-            }
+            TS.Common.Helper.RegistryHelper.SetRegistryData(Registry.CurrentUser, path, name, value);
         }
 
         public static void DeleteRegistryData(string path, List<string> names)

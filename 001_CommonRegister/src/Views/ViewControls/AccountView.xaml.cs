@@ -22,10 +22,5 @@ namespace CommonRegister.Views.ViewControls
             // view model.
             txtProduct.DataContext = Helpers.ResourceDictionaryHelper.ProductInfo;
         }
-
-        private void BtnClose_Click(object sender, RoutedEventArgs e)
-        {
-            CloseParentWindow();
-        }
     }
 }

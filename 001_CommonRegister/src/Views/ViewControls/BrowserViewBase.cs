@@ -59,11 +59,6 @@ namespace CommonRegister.Views.ViewControls
             this.OpenUrl(_url);
         }
        
-        protected void ButtonClose_Click(object sender, RoutedEventArgs e)
-        {
-            this.CloseParentWindow();
-        }
-
         protected void TextBlock_Buy_MouseDown(object sender, MouseButtonEventArgs e)
         {
             CommonUrlAction.OnOfficalBuyProduct(EnumBuyType.WebBrowser);

@@ -45,10 +45,5 @@ namespace CommonRegister.Views.ViewControls
             this.DialogResult = true;
             this.CloseParentWindow();
         }
-
-        private void BtnClose_Click(object sender, RoutedEventArgs e)
-        {
-            this.CloseParentWindow();
-        }
     }
 }

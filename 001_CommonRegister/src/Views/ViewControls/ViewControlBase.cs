@@ -94,6 +94,11 @@ namespace CommonRegister.Views.ViewControls
             }));
         }
 
+        protected void ButtonClose_Click(object sender, RoutedEventArgs e)
+        {
+            this.CloseParentWindow();
+        }
+
         protected virtual void OnViewLoad(object sender)
         {
             // Uses the sender's DataContext, which at this point is the one set in the derived
