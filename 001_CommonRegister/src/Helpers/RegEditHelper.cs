@@ -15,12 +15,18 @@ namespace CommonRegister.Helpers
 
         public static string GetRegistryData(string path, string name)
         {
-            return TS.Common.Helper.RegistryHelper.GetRegistryData(Registry.CurrentUser, path, name);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+            {
+                return key?.GetValue(name)?.ToString();
+            }
         }
 
         public static void SetRegistryData(string path, string name, string value)
         {
-            TS.Common.Helper.RegistryHelper.SetRegistryData(Registry.CurrentUser, path, name, value);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+            {
+                key.SetValue(name, value);
+            }
         }
 
         public static void DeleteRegistryData(string path, List<string> names)
