@@ -10,7 +10,8 @@ namespace Security.Tests
     /// Visibility) cannot load without those types, even where no window is made; this hands Mono
     /// types of those names in placeholder PresentationCore and PresentationFramework assemblies
     /// when the real ones cannot be found. They are empty but for Application.Current, which is
-    /// null; other WPF members still cannot be called.
+    /// null, and the Thickness and WindowInteropHelper constructors, which keep nothing (the handle
+    /// is zero); other WPF members still cannot be called.
     /// </summary>
     internal static class WpfTypeLoad
     {
@@ -28,10 +29,21 @@ namespace Security.Tests
                 visibility.DefineLiteral("Collapsed", 2);
                 visibility.CreateType();
                 ModuleBuilder framework = Placeholder("PresentationFramework");
-                framework.DefineType("System.Windows.Window", TypeAttributes.Public).CreateType();
+                Type window = framework.DefineType("System.Windows.Window", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Controls.TextBox", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Controls.UserControl", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Controls.Grid", TypeAttributes.Public).CreateType();
+                // A view model keeps a Thickness in a field: the placeholder keeps no value.
+                TypeBuilder thickness = framework.DefineType("System.Windows.Thickness", TypeAttributes.Public | TypeAttributes.Sealed, typeof(ValueType));
+                thickness.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new[] { typeof(double), typeof(double), typeof(double), typeof(double) }).GetILGenerator().Emit(OpCodes.Ret);
+                thickness.CreateType();
+                // A view model takes a window's handle in the method that also checks the submit: the placeholder has none.
+                TypeBuilder interop = framework.DefineType("System.Windows.Interop.WindowInteropHelper", TypeAttributes.Public);
+                interop.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, new Type[] { window }).GetILGenerator().Emit(OpCodes.Ret);
+                ILGenerator handle = interop.DefineMethod("get_Handle", MethodAttributes.Public, typeof(IntPtr), Type.EmptyTypes).GetILGenerator();
+                handle.Emit(OpCodes.Ldsfld, typeof(IntPtr).GetField("Zero"));
+                handle.Emit(OpCodes.Ret);
+                interop.CreateType();
                 framework.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
                 // No WPF application runs here: Application.Current is null, and the code's own null checks skip what needs one.
                 TypeBuilder application = framework.DefineType("System.Windows.Application", TypeAttributes.Public);
