@@ -28,13 +28,15 @@ namespace Security.Tests.IxdeNia
             {
                 while (_listener.IsListening)
                 {
-                    HttpListenerContext context;
-                    try { context = _listener.GetContext(); }
-                    catch (Exception) { return; }
-                    byte[] body = Encoding.UTF8.GetBytes(answer(context.Request));
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
+                    try
+                    {
+                        HttpListenerContext context = _listener.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes(answer(context.Request));
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception) { return; } // closed by Dispose, even mid-reply
                 }
             }) { IsBackground = true };
             _thread.Start();
