@@ -20,9 +20,6 @@ namespace IxdeNia.Models
         [JsonProperty("name")]
         public string Name { get; set; }
 
-        [JsonProperty("short_name")]
-        public string ShortName { get; set; }
-
         [JsonProperty("description")]
         public string Description { get; set; }
 
@@ -34,9 +31,6 @@ namespace IxdeNia.Models
 
         [JsonProperty("cart")]
         public int Cart { get; set; }
-
-        [JsonProperty("currency")]
-        public string Currency { get; set; }
 
         [JsonProperty("price")]
         public double Price { get; set; }

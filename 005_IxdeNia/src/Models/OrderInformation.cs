@@ -29,9 +29,6 @@ namespace IxdeNia.Models
     /// </summary>
     public class OrderItem
     {
-        [JsonProperty("goods_name")]
-        public string GoodsName { get; set; }
-
         [JsonProperty("reg_code")]
         public string RegCode { get; set; }
     }

@@ -18,8 +18,5 @@ namespace IxdeNia.Models
 
         [JsonProperty("total_price")]
         public double TotalPrice { get; set; }
-
-        [JsonProperty("currency")]
-        public string Currency { get; set; }
     }
 }
