@@ -111,6 +111,20 @@ namespace Security.Tests.IxdeNia
         }
 
         [Fact]
+        public void PollingThatNoReplyConfirmsEndsUnpaidAfterItsTwentyPolls()
+        {
+            _replies["/api/v1/external/cart/order"] = "{\"code\":200,\"data\":{\"cart_id\":\"c2\",\"status\":3}}";
+            LYPayError result = LYPayError.ERROR_SUCCEED;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+
+            Evritra_PayServer.GetInstance().PaymentOrderPolling("c1", (r, o) => { result = r; done.Set(); });
+
+            Assert.False(done.Wait(90000));
+            Assert.True(done.Wait(30000));
+            Assert.Equal(LYPayError.ERROR_PAY, result);
+        }
+
+        [Fact]
         public void PaymentThatCannotStartCallsBack()
         {
             Evritra_PayServer server = Evritra_PayServer.GetInstance();
