@@ -608,6 +608,7 @@ namespace IxdeNia.ViewModels
             if (orderResult == STATUS_SUCCESS &&
                 PayYesOrderDetailSever.OrderInformation != null)
             {
+                SDK360_PayServer.Instance.PaymentStatusChanged -= Instance_PaymentStatusChanged;
                 await ProcessSuccessfulOrder();
                 return true;
             }

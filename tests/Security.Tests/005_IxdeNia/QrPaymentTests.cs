@@ -71,6 +71,37 @@ namespace Security.Tests.IxdeNia
         }
 
         [Fact]
+        public void AfterAPaidOrderAStatusChangeOfTheNextOrderPollsNoMoreForTheOldToken()
+        {
+            int requests = 0;
+            ManualResetEventSlim secondRequest = new ManualResetEventSlim();
+            string paid = "{\"status\":200,\"data\":{\"custom_oid\":\"A1\",\"platform_type\":1,\"items\":[{\"reg_code\":\"R1\"}]}}";
+            using (LocalHttpServer orders = new LocalHttpServer(r => { if (Interlocked.Increment(ref requests) > 1) secondRequest.Set(); return paid; }))
+            {
+                IxdeNiaTestHost.ServeFrom(orders.BaseUrl);
+                SDK360PayViewModel page = (SDK360PayViewModel)FormatterServices.GetUninitializedObject(typeof(SDK360PayViewModel));
+                ManualResetEventSlim handled = new ManualResetEventSlim();
+                // Mono cannot compile ProcessSuccessfulOrder (its WindowsBase has no awaitable
+                // DispatcherOperation): the loop shows its error toast instead, and the test stops
+                // the loop as that method's DestroyTimerResource would.
+                page.PropertyChanged += (s, e) => { if (page.CurrentModeType == ToastType.InternetError) handled.Set(); };
+                page.InitPayPageData("99.00", "A", "", "token-A");
+                page.PollingOrderInformation();
+                Assert.True(handled.Wait(10000));
+                page.DestroyTimerResource();
+
+                SDK360_PayServer server = SDK360_PayServer.Instance;
+                PayOrderInfo orderInfo;
+                uint ticket = SDK360Pay.CreateOrder("{\"order_no\":\"B1\",\"amount\":9900}", out orderInfo);
+                typeof(SDK360_PayServer).GetField("_ticket", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, ticket);
+                SDK360Pay.SetPayStatus(ticket, PayStatus.Failed);
+                server.WaitAsyncPaymentResult();
+
+                Assert.False(secondRequest.Wait(3000));
+            }
+        }
+
+        [Fact]
         public void NoReplyFromTheOrderServerShowsTheNetworkToast()
         {
             ManualResetEventSlim toast;
