@@ -44,6 +44,8 @@ namespace Security.Tests
                 handle.Emit(OpCodes.Ldsfld, typeof(IntPtr).GetField("Zero"));
                 handle.Emit(OpCodes.Ret);
                 interop.CreateType();
+                // A localization service hands out its ResourceDictionary: the placeholder is never made.
+                framework.DefineType("System.Windows.ResourceDictionary", TypeAttributes.Public).CreateType();
                 framework.DefineType("System.Windows.Data.IValueConverter", TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract).CreateType();
                 // No WPF application runs here: Application.Current is null, and the code's own null checks skip what needs one.
                 TypeBuilder application = framework.DefineType("System.Windows.Application", TypeAttributes.Public);

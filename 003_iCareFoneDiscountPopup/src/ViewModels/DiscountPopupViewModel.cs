@@ -376,6 +376,13 @@ namespace iCareFone.DiscountPopup.ViewModels
             // count N belongs to the Nth show.
             _showCount++;
             _popupShownTime = DateTime.Now;
+
+            // The card flip plays at most once in 24 hours; the control starts it once loaded.
+            if (_settingsService.ShouldShowAnimation())
+            {
+                _settingsService.SetLastAnimationTime(DateTime.Now);
+                AnimationState.ShowAnimation = true;
+            }
             
             // 如果传入了PID参数，加载计划
             if (parameter is int pid)

@@ -210,6 +210,12 @@ namespace iCareFone.DiscountPopup.Views
             this.mainViewport1.Visibility = Visibility.Hidden;
             ChangePriceContent("month", "first");
             ChangePriceContent("year", "first");
+
+            // 启动翻转动画（由视图模型按设置决定）
+            if (_viewModel != null && _viewModel.AnimationState.ShowAnimation)
+            {
+                StartDoFlip();
+            }
         }
 
         private void UpdateContent(ContentControl control, object newContent)

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Windows;
 using iCareFone.DiscountPopup.Services;
+using iCareFone.DiscountPopup.ViewModels;
 using Xunit;
 
 namespace Security.Tests.DiscountPopup
@@ -13,6 +15,8 @@ namespace Security.Tests.DiscountPopup
         private static readonly string FilePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "iCareFone", "discount_settings.json");
         private readonly string _saved = File.Exists(FilePath) ? File.ReadAllText(FilePath) : null;
+
+        public SettingsServiceTests() => WpfTypeLoad.Allow();
 
         public void Dispose()
         {
@@ -31,6 +35,34 @@ namespace Security.Tests.DiscountPopup
             Assert.True(reader.ShouldShowAnimation());
             new SettingsService().SetLastAnimationTime(DateTime.Now.AddHours(-1));
             Assert.False(new SettingsService().ShouldShowAnimation());
+        }
+
+        [Fact]
+        public void TheCardFlipIsAllowedFromTheFirstLoadAndThenNotAgainForADay()
+        {
+            // As at each start: MainWindow resets the time, then the window and the control's
+            // OnLoaded both run the popup's WindowLoadedCommand.
+            new SettingsService().ResetAnimationSettings();
+            var popup = new DiscountPopupViewModel(localizationService: new NoLanguage());
+            popup.WindowLoadedCommand.Execute(null);
+            popup.WindowLoadedCommand.Execute(null);
+
+            Assert.True(popup.AnimationState.ShowAnimation);
+            Assert.False(new SettingsService().ShouldShowAnimation());
+            var nextPopup = new DiscountPopupViewModel(localizationService: new NoLanguage());
+            nextPopup.WindowLoadedCommand.Execute(null);
+            Assert.False(nextPopup.AnimationState.ShowAnimation);
+        }
+
+        /// <summary>The default localization service reads WPF resources, which Mono has not.</summary>
+        private sealed class NoLanguage : ILocalizationService
+        {
+            public string CurrentLanguage => "en-US";
+            public event EventHandler LanguageChanged { add { } remove { } }
+            public void SetLanguage(string languageCode) { }
+            public string GetString(string key) => key;
+            public string GetString(string key, params object[] args) => key;
+            public ResourceDictionary GetCurrentLanguageResourceDictionary() => null;
         }
 
         [Fact]
