@@ -87,7 +87,8 @@ namespace IxdeNia.Services
         }
 
         /// <summary>
-        /// 下单并生成二维码；刷新时重用 InitData 的参数，不再通知 ProductInfoReceived
+        /// 下单并生成二维码；刷新时重用 InitData 的参数，不再通知 ProductInfoReceived。
+        /// 请求出错时，提交抛给调用方（提交失败提示），刷新返回 false
         /// </summary>
         public bool ProcessSyncPayment(bool refresh = false)
         {
@@ -126,6 +127,7 @@ namespace IxdeNia.Services
             catch (Exception ex)
             {
                 AidedBase.LogProt?.Error("ProcessSyncPayment:", ex);
+                if (!refresh) throw;
                 return false;
             }
         }

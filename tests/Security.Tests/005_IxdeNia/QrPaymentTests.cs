@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -114,6 +115,18 @@ namespace Security.Tests.IxdeNia
             {
                 page.DestroyTimerResource();
             }
+        }
+
+        [Fact]
+        public void AnOrderRequestWithNoReplyFailsTheSubmitButOnlyReturnsFalseOnRefresh()
+        {
+            // The constructor sends the order host to a closed port. PriceAndOrderCreationViewModel's
+            // 360 case shows its submit message from the catch that the exception reaches.
+            SDK360_PayServer server = SDK360_PayServer.Instance;
+            server.InitData(1, 2, "13800138000", "123456", 3, "");
+
+            Assert.ThrowsAny<WebException>(() => server.ProcessSyncPayment());
+            Assert.False(server.ProcessSyncPayment(true));
         }
 
         [Fact]
