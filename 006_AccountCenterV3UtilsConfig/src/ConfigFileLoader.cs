@@ -52,7 +52,17 @@ namespace AccountCenterV3.Utils.Config
 
         internal static string ReadJsonContent(string filePath)
         {
-            var fileContent = File.ReadAllText(filePath);
+            string fileContent;
+            try
+            {
+                fileContent = File.ReadAllText(filePath);
+            }
+            catch
+            {
+                // A missing or unreadable file yields null, the same as a failed decryption.
+                return null;
+            }
+
             // Content under 10 characters, such as "{}", is treated as no config at all.
             if (IsConfigContentInvalid(fileContent))
                 return null;

@@ -1095,12 +1095,9 @@ namespace AccountCenterV3.Utils.Config
         /// </summary>
         private static string BuildThemeFileName(string themeName)
         {
+            // The suffix is always added, so "x" and "x-theme" get different files.
             string fileName = SanitizeThemeName(themeName);
-            if (!fileName.EndsWith("-theme", StringComparison.OrdinalIgnoreCase))
-            {
-                return fileName + "-theme.json";
-            }
-            return fileName + ".json";
+            return fileName + "-theme.json";
         }
 
         /// <summary>
@@ -1121,8 +1118,8 @@ namespace AccountCenterV3.Utils.Config
             {
                 basePath += Path.DirectorySeparatorChar;
             }
-            var baseUri = new Uri(basePath, UriKind.Absolute);
-            var fileUri = new Uri(absolutePath, UriKind.Absolute);
+            var baseUri = new Uri(Path.GetFullPath(basePath), UriKind.Absolute);
+            var fileUri = new Uri(Path.GetFullPath(absolutePath), UriKind.Absolute);
             // MakeRelativeUri escapes characters such as spaces as %20 and uses '/'. Unescaping
             // and swapping separators turn the result back into a file-system path.
             return Uri.UnescapeDataString(baseUri.MakeRelativeUri(fileUri).ToString()).Replace('/', Path.DirectorySeparatorChar);

@@ -131,5 +131,35 @@ namespace Security.Tests.AccountCenterV3UtilsConfig
             Assert.Equal(new[] { "blue-sky", "dark" }, manager.LoadThemes(reloaded).Select(t => t.ThemeName));
             Assert.Equal("#0000FF", reloaded.CurrentUiConfig.PrimaryColor);
         }
+
+        [Fact]
+        public void AFileThatIsNotThereLoadsAsNull()
+        {
+            Assert.Null(ConfigFileLoader.Load<AccountCenterConfig>(Path.Combine(_directory, "missing.json")));
+        }
+
+        [Fact]
+        public void ThemesNamedWithAndWithoutTheSuffixKeepTheirOwnFilesUnderARelativeConfigPath()
+        {
+            var folder = "acv3-" + Guid.NewGuid().ToString("N");
+            var manager = new ThemeFileManager(Path.Combine(folder, "account_center_config.json"));
+            var config = new AccountCenterConfig();
+            try
+            {
+                manager.SaveThemes(config, new[]
+                {
+                    new ThemeConfig { ThemeName = "ocean", UiCustomization = new UiCustomizationConfig { PrimaryColor = "#000001" } },
+                    new ThemeConfig { ThemeName = "ocean-theme", UiCustomization = new UiCustomizationConfig { PrimaryColor = "#000002" } }
+                });
+
+                var themes = manager.LoadThemes(config);
+                Assert.Equal(new[] { "#000001", "#000002" }, themes.Select(t => t.UiCustomization.PrimaryColor));
+                Assert.False(Path.IsPathRooted(config.AvailableThemes["ocean"]));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
