@@ -93,9 +93,8 @@ namespace iCareFone.DiscountPopup.Services
         {
             var newDict = new ResourceDictionary();
             
-            // ToLower uses the current culture. The codes compared here contain only ASCII letters
-            // and hyphens.
-            switch (languageCode.ToLower())
+            // ToLowerInvariant keeps an uppercase I as i under any current culture.
+            switch (languageCode.ToLowerInvariant())
             {
                 case "en-us":
                 case "en":

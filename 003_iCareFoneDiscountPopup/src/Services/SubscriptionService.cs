@@ -202,7 +202,7 @@ namespace iCareFone.DiscountPopup.Services
                     
                     if (queryParams.TryGetValue("a", out string aValue))
                     {
-                        return aValue;
+                        return "a=" + aValue;
                     }
                 }
             }
@@ -267,7 +267,6 @@ namespace iCareFone.DiscountPopup.Services
                                            .Replace("₩", "")
                                            .Replace("฿", "")
                                            .Replace("NT$", "")
-                                           .Replace(",", ".")  // 欧洲数字格式处理（逗号作为小数点）
                                            .Replace(" ", "");  // 移除空格
                 
                 // 检查是否是欧洲格式（逗号作为小数点），如 "1.234,56" 或 "1,234.56"
@@ -280,11 +279,11 @@ namespace iCareFone.DiscountPopup.Services
                     
                     if (lastCommaIndex > lastDotIndex) // 逗号在点之后，逗号是小数点
                     {
-                        cleanedPrice = cleanedPrice.Replace(",", "");
+                        cleanedPrice = cleanedPrice.Replace(".", "").Replace(",", ".");
                     }
                     else // 点在逗号之后，点是小数点
                     {
-                        cleanedPrice = cleanedPrice.Replace(",", ".");
+                        cleanedPrice = cleanedPrice.Replace(",", "");
                     }
                 }
                 else if (cleanedPrice.Contains(",") && cleanedPrice.Contains(" ")) // 可能是格式 "12,34 €"    

@@ -545,13 +545,12 @@ namespace iCareFone.DiscountPopup.ViewModels
                 // 只有当Close事件还没有发送时才发送
                 if (!_closeEventSent)
                 {
-                    // The purchase click also counts as closing the popup. Label1 is the number of
-                    // whole seconds shown here, for example "12" after 12.4 s, while Year and
-                    // Lifetime use two decimals, "12.40".
+                    // The purchase click also counts as closing the popup. Label1 is the seconds
+                    // shown with two decimals, for example "12.40", as on the Year and Lifetime paths.
                     var timeSpent = DateTime.Now - _popupShownTime;
                     var labels = new Dictionary<string, string>
                     {
-                        ["Label1"] = timeSpent.TotalSeconds.ToString("F0"),
+                        ["Label1"] = timeSpent.TotalSeconds.ToString("F2"),
                         ["Label2"] = _showCount.ToString()
                     };
                     SendGAEvent(GAEventCategory.DiscountPopup, GAEventAction.Close, labels);

@@ -282,6 +282,8 @@ namespace iCareFone.DiscountPopup.Views
                 System.Windows.Media.Media3D.AxisAngleRotation3D.AngleProperty,
                 flipAnim
             );
+            this.outerScale.BeginAnimation(System.Windows.Media.ScaleTransform.ScaleXProperty, zoomAnim);
+            this.outerScale.BeginAnimation(System.Windows.Media.ScaleTransform.ScaleYProperty, zoomAnim);
 
             // Waiting the same 1 s as the flip duration swaps the visibility after the rotation
             // has finished.

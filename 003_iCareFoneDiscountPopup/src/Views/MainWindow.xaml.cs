@@ -96,8 +96,7 @@ namespace iCareFone.DiscountPopup.Views
         /// </summary>
         private void OnPopupCloseRequested(object sender, EventArgs e)
         {
-            // Close is cancelled by OnClosing, so this call leads back to showing the popup rather
-            // than closing the window.
+            // The window closes, since HideDiscountPopup detaches OnClosing first.
             HideDiscountPopup();
         }
 
@@ -135,8 +134,7 @@ namespace iCareFone.DiscountPopup.Views
         /// </summary>
         private void OnDiscountPopupCloseRequested(object sender, EventArgs e)
         {
-            // Same behaviour as OnPopupCloseRequested: the Close call is cancelled by OnClosing
-            // and the popup is shown again.
+            // Same behaviour as OnPopupCloseRequested: the window closes with the popup.
             HideDiscountPopup();
         }
 
@@ -167,6 +165,8 @@ namespace iCareFone.DiscountPopup.Views
         private void HideDiscountPopup()
         {
             // 直接关闭主窗口
+            // OnClosing is detached first, so it does not cancel this close and show the popup again.
+            Closing -= OnClosing;
             this.Close();
         }
         
