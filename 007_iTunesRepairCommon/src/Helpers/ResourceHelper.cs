@@ -195,11 +195,12 @@ namespace iTunesRepairCommon.Helpers
         {
             try
             {
-                var osDataSet = new ManagementObjectSearcher(new SelectQuery("select * from win32_OperatingSystem"));
+                using var osDataSet = new ManagementObjectSearcher(new SelectQuery("select * from win32_OperatingSystem"));
+                using var osObjects = osDataSet.Get();
 
                 // Takes the version reported by the first operating-system object from WMI, for
                 // example "10.0.19045", which parses as 10.0.19045.
-                var version = Version.Parse(osDataSet.Get().Cast<ManagementObject>().FirstOrDefault()["Version"].ToString());
+                var version = Version.Parse(osObjects.Cast<ManagementObject>().FirstOrDefault()["Version"].ToString());
 
                 // On Windows 10 and later the URL comes from iTunesPackageHelper; older systems
                 // use fixed 64-bit or 32-bit links.
