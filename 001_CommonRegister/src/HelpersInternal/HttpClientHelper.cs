@@ -274,7 +274,7 @@ namespace CommonRegister.HelpersInternal
                         return 200006;
                     }
                 }
-                LogHelper.WriteLog("Before Serialize response data " + responsestr);
+                LogHelper.WriteLog("Before Serialize response data");
                 int status;
                 T resultdata = GetData<T>(responsestr, out status);
                 int code = (int)ConvertHelper.ConvertHttpCode(status);
@@ -312,7 +312,7 @@ namespace CommonRegister.HelpersInternal
                 {
                     var datajson = responsedata.Data.ToString();
                     datajson = ConvertHelper.Decrypt(datajson);
-                    LogHelper.WriteLog("datajson decrypt data " + datajson);
+                    LogHelper.WriteLog("datajson decrypt data");
                     resultdata = ConvertHelper.DeserializeObject<T>(datajson);
 
                 }

@@ -200,17 +200,20 @@ namespace CommonRegister.ViewModels
         }
         private void SingleThreadRun(Func<int> func)
         {
-            // The IsRunning check and the set happen on different threads, so two calls close
-            // together can both start.
-            if (Model.IsRunning)
+            // The IsRunning check and the set happen under one lock on the calling thread, so of
+            // two calls close together only the first starts.
+            lock (Model)
             {
-                LogHelper.WriteLog($"the method {func.Method.Name} of {GetType().Name} will not run.Because this is running now.");
-                return;
+                if (Model.IsRunning)
+                {
+                    LogHelper.WriteLog($"the method {func.Method.Name} of {GetType().Name} will not run.Because this is running now.");
+                    return;
+                }
+                Model.IsRunning = true;
             }
             System.Threading.Tasks.Task.Factory.StartNew(
                () =>
                   {
-                      Model.IsRunning = true;
                       Model.IsStopping = false;
                       Model.ResultValue = 0;
                       int res = 0;

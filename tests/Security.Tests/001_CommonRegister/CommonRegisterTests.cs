@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using AccountServer;
 using CommonRegister;
 using CommonRegister.Enums;
@@ -106,6 +107,19 @@ namespace Security.Tests.CommonRegister
             Assert.Null(Saved);
         }
 
+        /// <summary>The second click comes before the pool has started the first run: both runs are
+        /// queued on a scheduler that starts them only after the two calls.</summary>
+        [Fact]
+        public void ALoginClickedTwiceCloseTogetherRunsOnce()
+        {
+            var clicks = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+            Task.Factory.StartNew(() => { Logon.LogonOnByEmail(Email, Code); Logon.LogonOnByEmail(Email, Code); }, CancellationToken.None, TaskCreationOptions.None, clicks).Wait();
+
+            Assert.Equal(RegisterResult.RESULT_FAILED_VERTIFYCODE_ERROR, Told().Item1);
+            Assert.False(_told.TryTake(out _, 3000), "the login ran twice");
+            WaitFor(() => !Logon.Model.IsRunning);
+        }
+
         [Fact]
         public void AutoLogonSignsInAgainWithTheRegistrationSavedOnThisMachineOnly()
         {
@@ -143,6 +157,27 @@ namespace Security.Tests.CommonRegister
             Assert.Equal(5, NewRegisterBuyHelper.UserInfo.auth.total_times);
             Assert.Equal("Licence", account.Orders.Single().goods_name);
             Assert.Equal(Pid, account.Permissions.Single().pid);
+        }
+
+        [Fact]
+        public void TheRefreshedAccountIsNotWrittenToTheLogInPlainText()
+        {
+            var user = SignInBehindTheLicenceCheck();
+            var log = new System.IO.StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                Assert.Equal(user.access_token, NewRegisterBuyHelper.RefreshAuth().access_token);
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+                listener.Flush();
+            }
+            Assert.Contains("Response info", log.ToString());
+            Assert.DoesNotContain(user.access_token, log.ToString());
+            Assert.DoesNotContain(Email, log.ToString());
         }
 
         /// <summary>The headers that RegisterDevices and AddUsedTimes send.</summary>
