@@ -120,6 +120,7 @@ namespace AccountCenterV3.Views.Languages
         }
         private static readonly LanguageChangedEventSource _languageChangedEventSource = new LanguageChangedEventSource();
         private static readonly Dictionary<string, ResourceDictionary> _cachedLanguageDictionaries = new Dictionary<string, ResourceDictionary>();
+        private static readonly List<string> _appliedCustomTranslationKeys = new List<string>();
 
         public static void AddLanguageChangedHandler(EventHandler<LanguageChangedEventArgs> handler)
         {
@@ -385,11 +386,21 @@ namespace AccountCenterV3.Views.Languages
         }
 
         /// <summary>
-        /// Picks the translation set for the culture or its language prefix and writes each entry
-        /// as an app-level resource. These entries override the merged dictionary.
+        /// Removes the entries written for the previous culture, then picks the translation set for
+        /// the culture or its language prefix and writes each entry as an app-level resource. These
+        /// entries override the merged dictionary.
         /// </summary>
         private static void ApplyCustomTranslations(CultureInfo cultureInfo)
         {
+            if (Application.Current != null)
+            {
+                foreach (var key in _appliedCustomTranslationKeys)
+                {
+                    Application.Current.Resources.Remove(key);
+                }
+            }
+            _appliedCustomTranslationKeys.Clear();
+
             var custom = ConfigManager.Instance != null ? ConfigManager.Instance.CurrentUiConfig : null;
             var translations = custom != null ? custom.CustomTranslations : null;
             if (translations == null || translations.Count == 0 || Application.Current == null)
@@ -408,6 +419,7 @@ namespace AccountCenterV3.Views.Languages
             foreach (var item in mapped)
             {
                 Application.Current.Resources[item.Key] = item.Value;
+                _appliedCustomTranslationKeys.Add(item.Key);
             }
         }
     }

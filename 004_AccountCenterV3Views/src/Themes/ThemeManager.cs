@@ -639,6 +639,9 @@ namespace AccountCenterV3.Views.Themes
             // The global styles must be merged before overrides. Otherwise local keys set here
             // could be shadowed or confused with defaults that arrive later.
             EnsureGlobalStylesMerged(resources);
+            // That step has put the default font back, so the configured one is applied again
+            // even when the dirty paths do not name it.
+            ApplyFontFamily(resources, config);
 
             var dirtyPropertyNames = NormalizeDirtyPropertyNames(dirtyPaths);
             // Both null and an empty set fall through to a full refresh, so callers cannot ask for

@@ -81,12 +81,12 @@ namespace AccountCenterV3.Views.UserControls
                 ConfigManager.Instance.Product,
                 LanguageManager.CurrentCultureInfo ?? new System.Globalization.CultureInfo("en-US"));
 
-            Title = string.IsNullOrWhiteSpace(productDisplayName) ? "Peldabex" : productDisplayName;
+            Title = GetText(options.Title, options.TitleResourceKey, string.IsNullOrWhiteSpace(productDisplayName) ? "Peldabex" : productDisplayName);
             MessageTextBlock.Text = GetText(options.Message, options.MessageResourceKey, string.Empty);
             // Each default label is itself localized first. The hard-coded English word is used
             // only when that lookup also fails.
             YesBtn.Content = GetText(options.YesText, options.YesTextResourceKey, GetText(null, "Lang_Global_Confirm_89ed", "Confirm"));
-            NoBtn.Content = GetText(options.NoText, options.NoTextResourceKey, GetText(null, "Lang_Global_Cancel", "No"));
+            NoBtn.Content = GetText(options.NoText, options.NoTextResourceKey, GetText(null, "Lang_Global_No", "No"));
             CancelBtn.Content = GetText(options.CancelText, options.CancelTextResourceKey, GetText(null, "Lang_Global_Cancel", "Cancel"));
 
             ApplyProductIcon();
@@ -212,8 +212,10 @@ namespace AccountCenterV3.Views.UserControls
         {
             if (options.PrimaryButtonCornerRadius != null && options.PrimaryButtonCornerRadius.Length >= 4)
             {
-                // The radius is written to the template part named "Border". If the template is
-                // not applied or has no such part, the styled radius stays.
+                // The radius is written to the template part named "Border". The template is
+                // applied first, since the constructor runs before layout would apply it; if it
+                // has no such part, the styled radius stays.
+                YesBtn.ApplyTemplate();
                 var primaryBorder = YesBtn.Template?.FindName("Border", YesBtn) as Border;
                 if (primaryBorder != null)
                 {
@@ -234,6 +236,8 @@ namespace AccountCenterV3.Views.UserControls
                     options.SecondaryButtonCornerRadius[2],
                     options.SecondaryButtonCornerRadius[3]);
 
+                NoBtn.ApplyTemplate();
+                CancelBtn.ApplyTemplate();
                 var noBorder = NoBtn.Template?.FindName("Border", NoBtn) as Border;
                 var cancelBorder = CancelBtn.Template?.FindName("Border", CancelBtn) as Border;
 

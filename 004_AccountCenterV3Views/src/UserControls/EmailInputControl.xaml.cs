@@ -218,8 +218,9 @@ namespace AccountCenterV3.Views.UserControls
         #region Event Handlers
         private void InputBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            IsSuggestionsOpen = false;
+            // Trimming in CommitText reruns UpdateSuggestions, so the popup is closed after it.
             CommitText();
+            IsSuggestionsOpen = false;
         }
 
         private void CommitText()

@@ -262,6 +262,13 @@ namespace AccountCenterV3.Views.UserControls
         /// </summary>
         private void Show(string message, ToastSeverity severity)
         {
+            // The lookup reads application resources, so it too runs on the UI thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => Show(message, severity)));
+                return;
+            }
+
             Show(message, severity, ResolveResourceKeyByValue(message));
         }
 

@@ -258,9 +258,16 @@ namespace AccountCenterV3.Views.ViewModels
 
             if (!string.IsNullOrEmpty(InitialPassword))
             {
-                // Clipboard.SetText can throw if another process holds the clipboard. No catch is
-                // present here.
-                Clipboard.SetText(InitialPassword);
+                // Clipboard.SetText throws if another process holds the clipboard; nothing was
+                // copied then, so no success is shown.
+                try
+                {
+                    Clipboard.SetText(InitialPassword);
+                }
+                catch (System.Runtime.InteropServices.ExternalException)
+                {
+                    return;
+                }
                 ClearErrorIfNeeded();
                 SuccessMessage = LanguageManager.GetString("Lang_Global_Copiedsuccessfully") ?? "Copied successfully!";
             }
