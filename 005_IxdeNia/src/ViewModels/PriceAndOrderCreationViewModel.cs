@@ -970,6 +970,8 @@ namespace IxdeNia.ViewModels
                     // Page state is updated only after the animation ends. ListPageBtnIsEnabled
                     // stays false until then, so the view can block a second click that would work
                     // from a stale _currentPage.
+                    // A page to the left always has a page after it.
+                    IsRightSwitch = true;
                     CurrentListPage = p - 1;
                     _currentPage = p;
                     if (p == 1)

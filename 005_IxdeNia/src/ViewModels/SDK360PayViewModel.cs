@@ -33,6 +33,7 @@ namespace IxdeNia.ViewModels
         private bool _isStopFlag;
         private System.Timers.Timer _flushQRCodeTimer;
         private Stopwatch _timeoutWatcher;
+        private CancellationTokenSource _pollingTokenSource;
 
         private string _toBePaidPrice;
         private byte[] _imageQRCode;
@@ -361,7 +362,7 @@ namespace IxdeNia.ViewModels
             }
         }
         /// <summary>
-        /// Ticket and status are ignored; any change triggers a fresh poll loop.
+        /// Ticket and status are ignored; any change triggers a fresh poll loop in place of the last.
         /// </summary>
         private void Instance_PaymentStatusChanged(uint ticket, PayStatus status)
         {
@@ -481,10 +482,12 @@ namespace IxdeNia.ViewModels
             {
                 AidedBase.LogProt?.Info("Start polling order information");
                 InitializePolling();
+                // A new loop cancels the one before it, so one loop polls at a time; a loop also
+                // stops through _isStopFlag, the timeout or a final status.
+                _pollingTokenSource?.Cancel();
                 var cancellationTokenSource = new CancellationTokenSource();
+                _pollingTokenSource = cancellationTokenSource;
                 var token = cancellationTokenSource.Token;
-                // The token source is never cancelled; loops stop only through _isStopFlag, the
-                // timeout or a final status.
                 Task.Factory.StartNew(async () => await PollOrderStatus(token),
                     token,
                     TaskCreationOptions.LongRunning,
@@ -507,8 +510,8 @@ namespace IxdeNia.ViewModels
         {
             try
             {
-                // A loop started earlier and still running sees the same reset stopwatch and flag,
-                // so two refreshes can leave two loops polling.
+                // A loop started earlier sees the same reset stopwatch and flag, but its token is
+                // cancelled, so it stops at its next check.
                 while (_timeoutWatcher.Elapsed.Minutes <= MAX_TIMEOUT_MINUTES)
                 {
                     if (ShouldStopPolling(token)) return;

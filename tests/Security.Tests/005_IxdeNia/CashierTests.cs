@@ -125,6 +125,23 @@ namespace Security.Tests.IxdeNia
         }
 
         [Fact]
+        public void PollingGoesOnPastAnUnreadableReply()
+        {
+            _replies["/api/v1/external/cart/order"] = "<html>busy</html>";
+            LYPayError result = LYPayError.UNKNOWN;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+
+            Evritra_PayServer.GetInstance().PaymentOrderPolling("c1", (r, o) => { result = r; done.Set(); });
+            // The first poll is answered before the reply changes; the next comes 5 s later.
+            Assert.True(SpinWait.SpinUntil(() => { lock (_bodies) return _bodies.Count > 0; }, 10000));
+            Thread.Sleep(1000);
+            _replies["/api/v1/external/cart/order"] = "{\"code\":200,\"data\":{\"cart_id\":\"c1\",\"status\":3,\"items\":[{\"reg_code\":\"R1\"}]}}";
+
+            Assert.True(done.Wait(15000));
+            Assert.Equal(LYPayError.ERROR_SUCCEED, result);
+        }
+
+        [Fact]
         public void PaymentThatCannotStartCallsBack()
         {
             Evritra_PayServer server = Evritra_PayServer.GetInstance();

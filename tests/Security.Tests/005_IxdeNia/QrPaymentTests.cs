@@ -103,6 +103,47 @@ namespace Security.Tests.IxdeNia
         }
 
         [Fact]
+        public void EachStatusChangeRestartsTheOnePollingLoopInsteadOfAddingOne()
+        {
+            int requests = 0;
+            ManualResetEventSlim first = new ManualResetEventSlim(), second = new ManualResetEventSlim(), third = new ManualResetEventSlim();
+            using (LocalHttpServer orders = new LocalHttpServer(r =>
+            {
+                int n = Interlocked.Increment(ref requests);
+                (n == 1 ? first : n == 2 ? second : third).Set();
+                return "{\"status\":100}";
+            }))
+            {
+                IxdeNiaTestHost.ServeFrom(orders.BaseUrl);
+                SDK360PayViewModel page = (SDK360PayViewModel)FormatterServices.GetUninitializedObject(typeof(SDK360PayViewModel));
+                page.InitPayPageData("99.00", "A", "", "token-A");
+                SDK360_PayServer server = SDK360_PayServer.Instance;
+                PayOrderInfo orderInfo;
+                uint ticket = SDK360Pay.CreateOrder("{\"order_no\":\"C1\",\"amount\":9900}", out orderInfo);
+                typeof(SDK360_PayServer).GetField("_ticket", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, ticket);
+                try
+                {
+                    // WaitPay starts a loop; two seconds into it, Failed starts the next one.
+                    Task wait = Task.Run(() => server.WaitAsyncPaymentResult());
+                    Assert.True(first.Wait(10000));
+                    Thread.Sleep(2000);
+                    SDK360Pay.SetPayStatus(ticket, PayStatus.Failed);
+                    Assert.True(second.Wait(10000));
+                    Assert.True(wait.Wait(5000));
+
+                    // The first loop's next poll falls due within these four seconds; the second's does not.
+                    Assert.False(third.Wait(4000));
+                }
+                finally
+                {
+                    page.DestroyTimerResource();
+                    server.PaymentStatusChanged -= (SDK360_PayServer.PaymentStatusChangedHandler)Delegate.CreateDelegate(typeof(SDK360_PayServer.PaymentStatusChangedHandler),
+                        page, typeof(SDK360PayViewModel).GetMethod("Instance_PaymentStatusChanged", BindingFlags.NonPublic | BindingFlags.Instance));
+                }
+            }
+        }
+
+        [Fact]
         public void NoReplyFromTheOrderServerShowsTheNetworkToast()
         {
             ManualResetEventSlim toast;
