@@ -149,8 +149,15 @@ namespace IxdeNia.Services
             StringBuilder stringBuilder = new StringBuilder(2048);
 
             // The 2048 passed here must match the StringBuilder capacity above, because the SDK
-            // writes up to that many characters.
-            return (LYSDKError)LYSDK2.LYSDK_PayByDeviceID(_parentWindow, _evritraAppInfo.Key, intPtr, stringBuilder, 2048, _payStatusCallBack);
+            // writes up to that many characters. The buffer is released once the call returns.
+            try
+            {
+                return (LYSDKError)LYSDK2.LYSDK_PayByDeviceID(_parentWindow, _evritraAppInfo.Key, intPtr, stringBuilder, 2048, _payStatusCallBack);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(intPtr);
+            }
         }
 
         internal void PaymentOrderPolling(string cartId, Action<LYPayError, OrderInformation> pollingCallback)
@@ -356,8 +363,9 @@ namespace IxdeNia.Services
                     return new EvritraAppInfo(appId, mchId, priKey);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                AidedBase.LogProt?.Error("Get app info failed.", ex);
             }
             return null;
         }

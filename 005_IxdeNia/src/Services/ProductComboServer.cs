@@ -83,7 +83,7 @@ namespace IxdeNia.Services
                 //Reader data
                 if (!string.IsNullOrEmpty(gettext))
                 {
-                    _getCombos = JsonConvert.DeserializeObject<List<Combo>>(gettext);
+                    _getCombos = JsonConvert.DeserializeObject<List<Combo>>(gettext) ?? new List<Combo>();
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace IxdeNia.Services
                     gettext = hh.GetProduct(urlstr, paramenterstr);
                     if (!string.IsNullOrEmpty(gettext))
                     {//再次访问
-                        _getCombos = JsonConvert.DeserializeObject<List<Combo>>(gettext);
+                        _getCombos = JsonConvert.DeserializeObject<List<Combo>>(gettext) ?? new List<Combo>();
                     }
                     else
                     {//再次访问
@@ -101,8 +101,7 @@ namespace IxdeNia.Services
                     }
                 }
 
-                // A null result from deserialization, for example a JSON "null" body, throws here
-                // and is caught below.
+                // A JSON "null" body reads as the empty list, as a failed request leaves it.
                 if (_getCombos.Count < 1)
                 {
                     AidedBase.LogProt?.Info("ProductComboServer:ProductCombo list is null");
@@ -124,7 +123,7 @@ namespace IxdeNia.Services
                 //Reader data
                 if (!string.IsNullOrEmpty(newgettext))
                 {
-                    _getCombos = JsonConvert.DeserializeObject<List<Combo>>(newgettext);
+                    _getCombos = JsonConvert.DeserializeObject<List<Combo>>(newgettext) ?? new List<Combo>();
                 }
                 else
                 {
@@ -133,7 +132,7 @@ namespace IxdeNia.Services
                     newgettext = nhh.NewGetProduct(newurl, newparamenter);
                     if (!string.IsNullOrEmpty(newgettext))
                     {//再次访问
-                        _getCombos = JsonConvert.DeserializeObject<List<Combo>>(newgettext);
+                        _getCombos = JsonConvert.DeserializeObject<List<Combo>>(newgettext) ?? new List<Combo>();
                     }
                 }
             }
