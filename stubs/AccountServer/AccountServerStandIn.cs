@@ -57,6 +57,9 @@ namespace AccountServer
         /// <summary>Where the e-mails that a real server would send are written (the console when run as a program).</summary>
         public TextWriter MailLog { get; set; }
 
+        /// <summary>Called with each request's method and path before it is answered, as a test sees the wire.</summary>
+        public Action<string> RequestReceived { get; set; }
+
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
@@ -175,6 +178,7 @@ namespace AccountServer
                 string body;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
+                RequestReceived?.Invoke(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
                 var request = new Request
                 {
                     Body = string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body),

@@ -321,9 +321,8 @@ namespace AccountCenterV3.Services.Helpers
                 }
 
                 var goodsIds = new List<int>();
-                // GoodsIds is iterated without a null check, so a language entry with a null list
-                // throws here.
-                foreach (var goodsId in pair.Value.GoodsIds)
+                // A language entry with a null list counts as one without goods ids.
+                foreach (var goodsId in pair.Value.GoodsIds ?? new List<int>())
                 {
                     if (goodsId > 0)
                     {

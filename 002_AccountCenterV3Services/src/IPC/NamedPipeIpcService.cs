@@ -53,6 +53,7 @@ namespace AccountCenterV3.Services.IPC
                 try
                 {
                     using (var pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                    using (token.Register(pipeServer.Dispose))
                     {
                         await Task.Factory.FromAsync(pipeServer.BeginWaitForConnection, pipeServer.EndWaitForConnection, null);
                         

@@ -219,7 +219,7 @@ namespace AccountCenterV3.Services.Services
                         {
                             failureReason = 2; // Token path registration code expired.
                         }
-                        catch (Exception ex)
+                        catch (Exception ex) when (!(ex is OperationCanceledException))
                         {
                             AccountCenterManager.Instance.Logger.Warn("Silent login token path failed: " + ex.Message);
                         }
@@ -245,18 +245,17 @@ namespace AccountCenterV3.Services.Services
                 // 3. Fall back to credential login when the token path fails.
                 if (!tokenLoginSuccess && cacheData != null && !string.IsNullOrEmpty(cacheData.Username) && !string.IsNullOrEmpty(cacheData.PasswordOrRegCode))
                 {
-                    // Any exception here, including cancellation, is caught and turned into
-                    // failureReason 1. The external account path is never reached after an
-                    // exception here.
+                    // Any exception here but cancellation, and a refused login, is turned into
+                    // failureReason 1. The external account path is never reached after either.
                     int failureReason = 0;
                     Exception loginException = null;
                     try
                     {
                         var mainProductPid = GetMainProductPid();
                         var loginResult = await _accountService.LoginAsync(cacheData.Username, cacheData.PasswordOrRegCode, mainProductPid, cancellationToken).ConfigureAwait(false);
-                        // A non-200 code or empty data throws nothing, so failureReason stays 0.
-                        // The flow then moves past the switch instead of returning a
-                        // credential-path failure.
+                        // Empty data with code 200 throws nothing, so failureReason stays 0. The
+                        // flow then moves past the switch instead of returning a credential-path
+                        // failure.
                         if (loginResult.Code == 200 && loginResult.Data != null)
                         {
                             // Successful fallback login: update the token and refresh permissions.
@@ -323,8 +322,20 @@ namespace AccountCenterV3.Services.Services
                             AccountCenterManager.Instance.NotifyLoginSuccess(loginResult.Data.UserInfo, permissions, loginResult.Data.AccessToken);
                             return result;
                         }
+
+                        // The server refused the cached credentials: the host hears its code, and
+                        // the switch below clears them.
+                        if (loginResult.Code != 200)
+                        {
+                            AccountCenterManager.Instance.NotifyLoginFailed(
+                                AccountCenterManager.MapApiErrorCodeToRegisterResultCode(loginResult.Code),
+                                new UserInfo { Email = cacheData.Username },
+                                "Credential fallback login refused: " + loginResult.Message);
+                            loginException = new InvalidOperationException(loginResult.Message);
+                            failureReason = 1;
+                        }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!(ex is OperationCanceledException))
                     {
                         loginException = ex;
                         failureReason = 1;
@@ -459,7 +470,7 @@ namespace AccountCenterV3.Services.Services
                                 return new SilentLoginResult { Success = false, Error = "External account fallback login failed" };
                             }
                         }
-                        catch (Exception ext_ex)
+                        catch (Exception ext_ex) when (!(ext_ex is OperationCanceledException))
                         {
                             OnSilentLoginFailed();
                             AccountCenterManager.Instance.Logger.Warn("Silent login external account fallback path threw an exception: " + ext_ex.Message);

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using AccountCenterV3.Models;
 using AccountCenterV3.Services;
+using AccountCenterV3.Services.Helpers;
 using AccountCenterV3.Services.Interfaces;
 using AccountCenterV3.Services.Models;
+using AccountCenterV3.Services.Services;
 using AccountCenterV3.Utils;
 using Xunit;
 
@@ -61,8 +64,57 @@ namespace Security.Tests.AccountCenterV3Services
             await Cache.WriteTokenCacheAsync(new TokenCacheData { Username = Email, PasswordOrRegCode = "Wrong1234" });
 
             Assert.False(await InitManagerAsync());
+            Assert.Equal(RegisterResultCode.REGISTER_RESULT_EMAI_LINVALID, LastResult);
+            Assert.Null(await Cache.ReadTokenCacheFreshAsync());
+            Assert.False(await InitManagerAsync());
             Assert.Equal(RegisterResultCode.REGISTER_RESULT_NO_VALID_ACCOUNT, LastResult);
             Assert.False(AccountCenterManager.Instance.IsLoggedIn());
+        }
+
+        [Theory]
+        [InlineData("GET /api/v1/account/info", true)]
+        [InlineData("POST /api/v1/account/login", false)]
+        public async Task A_silent_sign_in_cancelled_midway_ends_in_cancellation_and_reports_nothing(string cancelledRequest, bool cachedToken)
+        {
+            AccountCenterManager.Instance.Init(new AccountCenterInitializationOptions
+            {
+                ConfigPath = ConfigPath, Logger = new NullLogger(), RequestExternalAccountInfo = cachedToken ? null : new HostAccount()
+            });
+            await AccountCenterManager.Instance.SilentLoginTask;
+            await Cache.ClearTokenCacheAsync();
+            if (cachedToken)
+            {
+                await CacheSignedInTokenAsync();
+            }
+            _loginStates.Clear();
+
+            using (var cancellation = new CancellationTokenSource())
+            {
+                Server.RequestReceived = request => { if (request == cancelledRequest) cancellation.Cancel(); };
+                var silentLogin = new SilentLoginService(new LocalCacheService(), NewAccountService());
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => silentLogin.ExecuteSilentLoginAsync(cancellation.Token));
+            }
+            Assert.Empty(_loginStates);
+        }
+
+        [Fact]
+        public async Task Shared_sign_in_polling_goes_on_after_a_sign_in_that_timed_out()
+        {
+            WriteConfig(0, "\"ProductType\":\"File\"");
+            var attempted = new TaskCompletionSource<bool>();
+            var coordinator = new AccountSharedLoginStateCoordinator(new AccountSessionCoordinator(), () => new NullLogger(), () => null,
+                token => { attempted.TrySetResult(true); throw new TaskCanceledException(); }, (code, user, reason) => { });
+
+            using (var stop = new CancellationTokenSource())
+            {
+                await coordinator.PollOnceAsync(stop.Token);
+                var polling = coordinator.PollLoopAsync(stop.Token);
+                await CacheSignedInTokenAsync();
+                Assert.Same(attempted.Task, await Task.WhenAny(attempted.Task, Task.Delay(15000)));
+                Assert.NotSame(polling, await Task.WhenAny(polling, Task.Delay(1000)));
+                stop.Cancel();
+                await polling;
+            }
         }
 
         [Fact]
@@ -139,6 +191,18 @@ namespace Security.Tests.AccountCenterV3Services
         }
 
         [Fact]
+        public async Task A_mapped_language_without_goods_ids_still_gives_the_main_product_pid()
+        {
+            var mapping = new ProductInfoMappingConfiguration();
+            mapping.MainProduct.GoodsIdLists["en-US"] = new LanguageGoodsMapping { Pid = Pid, GoodsIds = null };
+
+            await InitManagerAsync(mapping);
+
+            Assert.Equal(Pid, AccountCenterManager.Instance.GetMainProductPid());
+            Assert.Empty(AccountCenterManager.Instance.ProductInfoResolver.GetMainProductGoodsIds(AccountCenterManager.Instance.GetCurrentCultureInfo()));
+        }
+
+        [Fact]
         public async Task Ga_events_and_external_link_requests_reach_the_host()
         {
             var gaEvents = new List<GaNotifyEventArgs>();
@@ -164,6 +228,14 @@ namespace Security.Tests.AccountCenterV3Services
             Assert.Equal("Fail", result.Labels["Label1"]);
             Assert.Equal("privacy_link", link.DccKey);
             Assert.Equal("https://example.com/privacy", link.DefaultUrl);
+        }
+
+        /// <summary>The host's own account, which the silent sign-in tries when the cache has none.</summary>
+        private sealed class HostAccount : IRequestExternalAccountInfo
+        {
+            public ExternalAccountInfo RequestAccountInfo() => new ExternalAccountInfo { Email = Email, PasswordOrRegCode = Password };
+
+            public ExternalAccountInfo RequestLicenseKey(string email, string passwordOrRegCode) => null;
         }
 
         public override void Dispose()
