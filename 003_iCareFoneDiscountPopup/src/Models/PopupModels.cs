@@ -171,7 +171,7 @@ namespace iCareFone.DiscountPopup.Models
         {
             Plans = plans ?? new List<SubscriptionPlan>();
             // A null channel falls back to "seo"; an empty string is kept as given.
-            Channel = channel ?? "seo";
+            Channel = channel ?? Constants.DefaultChannel;
         }
     }
 

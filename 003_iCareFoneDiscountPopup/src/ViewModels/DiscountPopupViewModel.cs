@@ -127,7 +127,7 @@ namespace iCareFone.DiscountPopup.ViewModels
         }
 
         // 渠道标识：用于标题区域切换文案
-        private string _channel = "seo"; // 默认seo和其他渠道
+        private string _channel = Constants.DefaultChannel; // 默认seo和其他渠道
         
         // Channel公开属性
         public string Channel
@@ -282,7 +282,7 @@ namespace iCareFone.DiscountPopup.ViewModels
         private string _cachedDiscountValue = string.Empty;
         
         // 辅助属性：判断是否PPC渠道
-        private bool IsPpcChannel => !string.IsNullOrEmpty(_channel) && _channel.ToLowerInvariant() == "ppc";
+        private bool IsPpcChannel => !string.IsNullOrEmpty(_channel) && _channel.ToLowerInvariant() == Constants.PpcChannel;
         
         // 公开方法：刷新动态本地化内容
         public void RefreshDynamicLocalization()
@@ -446,7 +446,7 @@ namespace iCareFone.DiscountPopup.ViewModels
             catch (Exception)
             {
                 // 发生错误时设置默认渠道
-                Channel = "seo";
+                Channel = Constants.DefaultChannel;
             }
             finally
             {
