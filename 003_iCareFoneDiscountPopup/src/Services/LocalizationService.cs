@@ -182,7 +182,7 @@ namespace iCareFone.DiscountPopup.Services
         /// </summary>
         private string GetSystemLanguage()
         {
-            var cultureName = System.Globalization.CultureInfo.CurrentUICulture.Name.ToLower();
+            var cultureName = CultureInfo.CurrentUICulture.Name.ToLower();
             
             // 根据系统区域映射到支持的语言
             string[] supportedLanguages = { DefaultLanguage, "zh-CN", "zh-TW", "fr-FR", "de-DE", "es-ES", "it-IT", "pt-PT", "ko-KO", "ja-JA", "ru-RU", "nl-NL", "tr-TR", "th-TH", "ar-AR", "my-MY", "id-ID" };

@@ -251,10 +251,10 @@ namespace iCareFone.DiscountPopup.Views
             // 1. 定义动画
             var flipDuration = TimeSpan.FromSeconds(1.0);
             var zoomInDuration = TimeSpan.FromSeconds(0.5);
-            var ease = new System.Windows.Media.Animation.QuarticEase { EasingMode = System.Windows.Media.Animation.EasingMode.EaseOut };
+            var ease = new QuarticEase { EasingMode = EasingMode.EaseOut };
 
             // 2. 翻转动画
-            var flipAnim = new System.Windows.Media.Animation.DoubleAnimation
+            var flipAnim = new DoubleAnimation
             {
                 To = targetAngle,
                 Duration = flipDuration,
@@ -262,7 +262,7 @@ namespace iCareFone.DiscountPopup.Views
             };
 
             // 3. 放大动画
-            var zoomAnim = new System.Windows.Media.Animation.DoubleAnimation
+            var zoomAnim = new DoubleAnimation
             {
                 To = 1.08,
                 Duration = zoomInDuration,
@@ -279,7 +279,7 @@ namespace iCareFone.DiscountPopup.Views
 
             // 4. 执行动画
             this.cardRotation.BeginAnimation(
-                System.Windows.Media.Media3D.AxisAngleRotation3D.AngleProperty,
+                AxisAngleRotation3D.AngleProperty,
                 flipAnim
             );
             this.outerScale.BeginAnimation(System.Windows.Media.ScaleTransform.ScaleXProperty, zoomAnim);
