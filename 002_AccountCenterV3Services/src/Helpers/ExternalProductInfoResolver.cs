@@ -226,9 +226,7 @@ namespace AccountCenterV3.Services.Helpers
         public PrivilegeDisplayConfig GetSubProductPrivilegeDisplay(string subProductKey)
         {
             var subProduct = GetSubProduct(subProductKey);
-            // The cast to object forces a reference null check, bypassing any == operator the
-            // config type may define.
-            return subProduct != null && (object)subProduct.PrivilegeDisplay != null
+            return subProduct != null && subProduct.PrivilegeDisplay != null
                 ? subProduct.PrivilegeDisplay.Clone()
                 : new PrivilegeDisplayConfig();
         }
@@ -289,7 +287,7 @@ namespace AccountCenterV3.Services.Helpers
                         IconPath = pair.Value.IconPath,
                         GlobalProductName = pair.Value.GlobalProductName,
                         EntitlementProductCode = pair.Value.EntitlementProductCode,
-                        PrivilegeDisplay = (object)pair.Value.PrivilegeDisplay == null
+                        PrivilegeDisplay = pair.Value.PrivilegeDisplay == null
                             ? new PrivilegeDisplayConfig()
                             : pair.Value.PrivilegeDisplay.Clone(),
                         DefaultLanguage = string.IsNullOrWhiteSpace(pair.Value.DefaultLanguage) ? "en-US" : pair.Value.DefaultLanguage,
