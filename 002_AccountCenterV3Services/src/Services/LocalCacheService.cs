@@ -628,7 +628,7 @@ namespace AccountCenterV3.Services.Services
             }
 
             // 计算当前时间戳（秒）
-            long nowUnixSeconds = (long)(DateTime.UtcNow - unixEpoch).Ticks / TimeSpan.TicksPerSecond;
+            long nowUnixSeconds = (DateTime.UtcNow - unixEpoch).Ticks / TimeSpan.TicksPerSecond;
 
             // 判断Token是否已过期
             return nowUnixSeconds >= tokenExpirySeconds;
