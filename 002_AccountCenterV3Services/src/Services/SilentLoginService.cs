@@ -344,17 +344,16 @@ namespace AccountCenterV3.Services.Services
                     switch (failureReason)
                     {
                         case 1:
-                            var fex = loginException;
                             // Network failures keep the cached credentials so a later start can
                             // retry. Any other failure clears them, so the next start does not
                             // reuse credentials the server rejected.
-                            if (!IsNetworkError(fex))
+                            if (!IsNetworkError(loginException))
                             {
                                 await _localCacheService.ClearTokenCacheAsync(cancellationToken).ConfigureAwait(false);
                             }
                             OnSilentLoginFailed();
-                            AccountCenterManager.Instance.Logger.Warn("Silent login credential fallback path failed: " + fex.Message);
-                            return new SilentLoginResult { Success = false, Error = "Fallback login failed: " + fex.Message };
+                            AccountCenterManager.Instance.Logger.Warn("Silent login credential fallback path failed: " + loginException.Message);
+                            return new SilentLoginResult { Success = false, Error = "Fallback login failed: " + loginException.Message };
                     }
                 }
 
