@@ -350,16 +350,16 @@ namespace IxdeNia.ViewModels
         }
 
         //当前page浏览索引
-        private int _urrentListPage = 0;
+        private int _currentListPage = 0;
         public int CurrentListPage
         {
             get
             {
-                return _urrentListPage;
+                return _currentListPage;
             }
             set
             {
-                _urrentListPage = value;
+                _currentListPage = value;
                 OnPropertyChanged("CurrentListPage");
             }
         }
@@ -1073,8 +1073,8 @@ namespace IxdeNia.ViewModels
         {
             // An empty code is valid, since the discount code is optional. Otherwise it allows up
             // to 15 letters, digits or hyphens.
-            Regex mobileParttern = new Regex("^[0-9a-zA-Z-]{0,15}$");
-            if (string.IsNullOrEmpty(code) || mobileParttern.IsMatch(code))
+            Regex codePattern = new Regex("^[0-9a-zA-Z-]{0,15}$");
+            if (string.IsNullOrEmpty(code) || codePattern.IsMatch(code))
             {
                 IsSubmitError = false;
                 IsDiscountCodeError = false;
@@ -1093,14 +1093,14 @@ namespace IxdeNia.ViewModels
         {
             // Exactly six ASCII digits. With isnull true, an empty value shows its own message
             // first.
-            Regex mobileParttern = new Regex("^\\d{6}$");
+            Regex codePattern = new Regex("^\\d{6}$");
             if (isnull && string.IsNullOrEmpty(verifycode))
             {
                 VerifyCodeErrorMes = Application.Current.TryFindResource("TSChinesePurchase_ID220921066").ToString();
                 IsVerifyCodeSuccess = false;
                 return false;
             }
-            if (mobileParttern.IsMatch(verifycode))
+            if (codePattern.IsMatch(verifycode))
             {
                 IsVerifyCodeSuccess = true;
                 return true;
