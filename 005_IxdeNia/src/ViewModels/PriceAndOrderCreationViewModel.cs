@@ -742,11 +742,10 @@ namespace IxdeNia.ViewModels
             {
                 return new RelayCommand<TextBox>(p =>
                 {
-                    TextBox cp = p;
                     // Clearing focus first makes the box get a real focus change. This fires the
                     // lost-focus checks on the field that was active.
                     Keyboard.ClearFocus();
-                    cp.Focus();
+                    p.Focus();
 
                 });
             }
