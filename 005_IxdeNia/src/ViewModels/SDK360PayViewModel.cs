@@ -290,12 +290,11 @@ namespace IxdeNia.ViewModels
                     try
                     {
                         AidedBase.LogProt?.Info("Returning to price combo view");
-                        var win = p;
                         IsWinMaskShow = true;
                         // Returns false when the user chooses to keep paying; the page then stays
                         // as it was and keeps polling.
-                        bool flag = TSChinesePurchaseBaseHelper.ShowMassageDialog(win, "IsOutBuy");
-                        if (flag == false)
+                        bool isOutBuy = TSChinesePurchaseBaseHelper.ShowMassageDialog(p, "IsOutBuy");
+                        if (isOutBuy == false)
                         {
                             GAHelpers.GAReturnButtonClicks("KeepPaying");
                             IsWinMaskShow = false;
@@ -426,7 +425,7 @@ namespace IxdeNia.ViewModels
             try
             {
                 CurrentModeType = ToastType.None;
-                var flushStopwatch = DateTime.Now;
+                var flushStartTime = DateTime.Now;
                 IsQRCodeFlush = true;
                 Task.Run(() =>
                 {
@@ -438,7 +437,7 @@ namespace IxdeNia.ViewModels
                     {
                         Application.Current.Dispatcher.Invoke(()=>
                         {
-                            GAHelpers.GAReloadQRCodeTime(flushStopwatch);
+                            GAHelpers.GAReloadQRCodeTime(flushStartTime);
                             DestroyTimerResource();
                             
                             // The amount is in cents: 1999 becomes "19.99".
