@@ -206,18 +206,17 @@ namespace IxdeNia.Helpers
         internal static bool ShowMassageDialog(Window window, string select = "UserDealPrivacyPolicy")
         {
             Context.AidedBase.LogProt?.Info("ShowMassageDialog Start " + select);
-            var payView = new Views.LinkText.WinMessageForm
+            var messageForm = new Views.LinkText.WinMessageForm
             {
                 DataContext = new ViewModels.LinkText.WinMessageFormModel(select),
                 ShowInTaskbar = false,
                 Owner = window,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner
             };
-            Attibutes.CommonAttribute.SetCornerRadius(payView, TSResourceResetHelper.WinCornerRadius);
+            Attibutes.CommonAttribute.SetCornerRadius(messageForm, TSResourceResetHelper.WinCornerRadius);
             // ShowDialog returns a nullable bool; a null or false result both count as not
             // accepted.
-            var res = payView.ShowDialog();
-            return res == true;
+            return messageForm.ShowDialog() == true;
         }
         /// <summary>
         /// 获取版本
