@@ -101,30 +101,30 @@ namespace IxdeNia.Services
                 }
 
                 //判断状态码是否正确 200错误返回提示验证码发送成功
-                string _ss = AidedBase.ReadJsonObjectKey(gettext, "status");
+                string status = AidedBase.ReadJsonObjectKey(gettext, "status");
                 // Some responses carry the result under "code" instead of "status".
-                if (string.IsNullOrEmpty(_ss))
+                if (string.IsNullOrEmpty(status))
                 {
-                    _ss = AidedBase.ReadJsonObjectKey(gettext, "code");
+                    status = AidedBase.ReadJsonObjectKey(gettext, "code");
                 }
 
-                _serverStatusCode = _ss;
+                _serverStatusCode = status;
 
-                _getVerifyCodeSuccess = (_ss == "200");
+                _getVerifyCodeSuccess = (status == "200");
 
-                if (string.IsNullOrEmpty(_ss))
+                if (string.IsNullOrEmpty(status))
                 {
                     IxdeNia.Helpers.Context.GAHelpers.GAReasonOfGetVerifCodeFailed("OtherError");
                 }
 
-                AidedBase.LogProt?.Info($"PhoneVerifyCodeServer  status:{_ss}");
+                AidedBase.LogProt?.Info($"PhoneVerifyCodeServer  status:{status}");
 
                 // Stray quotes are stripped so that the message can be shown directly to the user.
                 _massage = AidedBase.ReadJsonObjectKey(gettext, "msg").Replace("\"", "");
                 //如果失败返回失败信息
                 if (!_getVerifyCodeSuccess)
                 {
-                    IxdeNia.Helpers.Context.GAHelpers.GAReasonOfGetVerifCodeFailed("error_" + _ss);
+                    IxdeNia.Helpers.Context.GAHelpers.GAReasonOfGetVerifCodeFailed("error_" + status);
                     AidedBase.LogProt?.Info($"PhoneVerifyCodeServer  Errormes:{_massage}");
                 }
             }
@@ -164,22 +164,22 @@ namespace IxdeNia.Services
                 else
                 {
                     //判断状态码是否正确 200错误返回提示验证码发送成功
-                    string _ss = AidedBase.ReadJsonObjectKey(newGettext, "status");
-                    _serverStatusCode = _ss;
+                    string status = AidedBase.ReadJsonObjectKey(newGettext, "status");
+                    _serverStatusCode = status;
 
-                    _getVerifyCodeSuccess = (_ss == "200");
+                    _getVerifyCodeSuccess = (status == "200");
 
-                    if (string.IsNullOrEmpty(_ss))
+                    if (string.IsNullOrEmpty(status))
                     {
                         IxdeNia.Helpers.Context.GAHelpers.GAReasonOfGetVerifCodeFailed("OtherError");
                     }
 
-                    AidedBase.LogProt?.Info($"New PhoneVerifyCodeServer  status:{_ss}");
+                    AidedBase.LogProt?.Info($"New PhoneVerifyCodeServer  status:{status}");
                     _massage = AidedBase.ReadJsonObjectKey(newGettext, "msg").Replace("\"", "");
                     //如果失败返回失败信息
                     if (!_getVerifyCodeSuccess)
                     {
-                        IxdeNia.Helpers.Context.GAHelpers.GAReasonOfGetVerifCodeFailed("error_" + _ss);
+                        IxdeNia.Helpers.Context.GAHelpers.GAReasonOfGetVerifCodeFailed("error_" + status);
 
                         AidedBase.LogProt?.Info($"New PhoneVerifyCodeServer  Errormes:{_massage}");
                     }
