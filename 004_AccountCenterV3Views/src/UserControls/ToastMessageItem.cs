@@ -11,7 +11,7 @@ namespace AccountCenterV3.Views.UserControls
     /// </summary>
     public sealed class ToastMessageItem : INotifyPropertyChanged
     {
-        private string _message;
+        private string _messageText;
         private bool _isFadingOut;
 
         public string Message { get; set; }
@@ -42,13 +42,13 @@ namespace AccountCenterV3.Views.UserControls
 
         public string MessageText
         {
-            get => _message;
+            get => _messageText;
             set
             {
                 // Ordinal comparison skips redundant notifications when the text is unchanged.
-                if (!string.Equals(_message, value, StringComparison.Ordinal))
+                if (!string.Equals(_messageText, value, StringComparison.Ordinal))
                 {
-                    _message = value;
+                    _messageText = value;
                     OnPropertyChanged(nameof(MessageText));
                 }
             }
