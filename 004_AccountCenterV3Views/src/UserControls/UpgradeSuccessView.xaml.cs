@@ -23,7 +23,7 @@ namespace AccountCenterV3.Views.UserControls
             // every Loaded, not just the first.
             if (this.DataContext is UpgradeSuccessViewModel)
             {
-                AccountCenterManager.Instance?.SafeFireGaEvent("AccountV3_AccountUpgradePage", "Show_UpgradeSuccess", (Dictionary<string, string>)null);
+                AccountCenterManager.Instance?.SafeFireGaEvent("AccountV3_AccountUpgradePage", "Show_UpgradeSuccess", null);
             }
         }
     }

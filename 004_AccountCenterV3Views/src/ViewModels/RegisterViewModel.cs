@@ -794,9 +794,9 @@ namespace AccountCenterV3.Views.ViewModels
                 _mainViewModel.NavigateToIfCurrent(this, new LoginSuccessViewModel(
                     _mainViewModel,
                     loginResult.Data,
-                    (AccountService)null,
-                    (ProductService)null,
-                    (OrderService)null));
+                    null,
+                    null,
+                    null));
             }
             catch (TaskCanceledException)
             {
