@@ -100,11 +100,9 @@ namespace AccountCenterV3.Views.ViewModels
                 // 从主页面流程导航到其他页面（非LoginHelp），清空历史
                 while (_history.Count > 0)
                 {
-                    var history = _history.Pop();
-                    (history as System.IDisposable)?.Dispose();
+                    (_history.Pop() as System.IDisposable)?.Dispose();
                 }
-                var oldViewModel = CurrentViewModel;
-                (oldViewModel as System.IDisposable)?.Dispose();
+                (CurrentViewModel as System.IDisposable)?.Dispose();
             }
             else if (CurrentViewModel != null && viewModel is LoginHelpViewModel)
             {
@@ -148,8 +146,7 @@ namespace AccountCenterV3.Views.ViewModels
         public override void Dispose()
         {
             LanguageManager.RemoveLanguageChangedHandler(OnLanguageChanged);
-            var current = CurrentViewModel;
-            (current as System.IDisposable)?.Dispose();
+            (CurrentViewModel as System.IDisposable)?.Dispose();
             while (_history.Count > 0)
             {
                 (_history.Pop() as System.IDisposable)?.Dispose();
