@@ -219,14 +219,14 @@ namespace CommonRegister.ViewModels.NewRegister
             // The parameter must be a string; any other type throws on the cast, and unknown
             // values do nothing.
             string datalist = (string)para;
-            LogonResponseData cucdata =  NewRegisterBuyHelper.UserInfo;
+            LogonResponseData userInfo =  NewRegisterBuyHelper.UserInfo;
             switch (datalist)
             {
                 case "order":
                     CommonUrlAction.OnGACollect("PageOfOrders", "OrdersInfoLoadTime", "");
                     // Without a signed-in user only the load-time event is recorded and nothing is
                     // requested.
-                    if (cucdata != null)
+                    if (userInfo != null)
                     {
                         string token = NewRegisterBuyHelper.UserInfo.access_token;
                         CommonUrlAction.OnGACollect("PageOfOrders", "RequestServerForOrders", "");
@@ -235,7 +235,7 @@ namespace CommonRegister.ViewModels.NewRegister
                     break;
                 case "permission":
                     CommonUrlAction.OnGACollect("PageOfProductPermission", "ProductPermitLoadTime", "");
-                    if (cucdata != null)
+                    if (userInfo != null)
                     {
                         string token = NewRegisterBuyHelper.UserInfo.access_token;
                         CommonUrlAction.OnGACollect("PageOfProductPermission", "RequestServerForProductPermit", "");
