@@ -77,7 +77,7 @@ namespace CommonRegister.ViewModels
         {
 
         }
-        protected virtual void VMResult(EnumResultType resultType, ViewDataBase arg2)
+        protected virtual void VMResult(EnumResultType resultType, ViewDataBase viewData)
         {
         }
         #endregion
@@ -124,28 +124,28 @@ namespace CommonRegister.ViewModels
         }
         public T Model { get; protected set; }
 
-        private int OnVMProcessStarted(EnumCommonRegisterOperateType obj, object arg = null)
+        private int OnVMProcessStarted(EnumCommonRegisterOperateType operateType, object arg = null)
         {
-            Model.CurrentOperate = obj;
+            Model.CurrentOperate = operateType;
             // ReturnObj starts true; any started handler can set it false to veto the run, which
             // yields 200005.
             VMArg<object,bool> processArg=new VMArg<object, bool>(arg){ReturnObj = true};
-            LogHelper.WriteLog($"ViewModel Process Started: operate={obj},type={GetType()}");
-            VMActionProcessStartedWithArg?.Invoke(obj, processArg, Model);
+            LogHelper.WriteLog($"ViewModel Process Started: operate={operateType},type={GetType()}");
+            VMActionProcessStartedWithArg?.Invoke(operateType, processArg, Model);
             if (!processArg.ReturnObj)
             {
                 return 200005;
             }
             return 0;
         }
-        private void OnVMProcessComplete(EnumCommonRegisterOperateType obj,int res)
+        private void OnVMProcessComplete(EnumCommonRegisterOperateType operateType,int res)
         {
             // Result code is stored before the ended event, so handlers read Model.ResultType for
             // this run.
             Model.ResultValue = res;
             LogHelper.WriteLog(
-                $"ViewModel Process Completed: operate={obj},Result Code={res},Result Type={Model.ResultType},Class type={GetType()}");
-            VMActionProcessEnded?.Invoke(obj, Model);
+                $"ViewModel Process Completed: operate={operateType},Result Code={res},Result Type={Model.ResultType},Class type={GetType()}");
+            VMActionProcessEnded?.Invoke(operateType, Model);
         }
         private void OnVMReturnResult()
         {

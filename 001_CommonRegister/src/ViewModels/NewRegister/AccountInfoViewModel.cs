@@ -208,9 +208,9 @@ namespace CommonRegister.ViewModels.NewRegister
                     break;
             }
         }
-        protected override void VMResult(EnumResultType resultType, ViewDataBase arg2)
+        protected override void VMResult(EnumResultType resultType, ViewDataBase viewData)
         {
-            base.VMResult(resultType, arg2);
+            base.VMResult(resultType, viewData);
         }
 
         protected override void Refresh(object para)

@@ -1077,10 +1077,10 @@ namespace CommonRegister.ViewModels.NewRegister
         /// Login Result
         /// </summary>
         /// <param name="resultType"></param>
-        /// <param name="arg2"></param>
-        protected override void VMResult(EnumResultType resultType, ViewDataBase arg2)
+        /// <param name="viewData"></param>
+        protected override void VMResult(EnumResultType resultType, ViewDataBase viewData)
         {
-            base.VMResult(resultType, arg2);
+            base.VMResult(resultType, viewData);
             EnableUI(true);
             LogHelper.WriteLog(string.Format("Register ResultType {0}", resultType));
             try

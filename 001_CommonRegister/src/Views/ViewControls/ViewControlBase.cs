@@ -172,16 +172,16 @@ namespace CommonRegister.Views.ViewControls
             }));
         }
 
-        private void VMResult(EnumResultType resultType, ViewDataBase arg2)
+        private void VMResult(EnumResultType resultType, ViewDataBase viewData)
         {
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 try
                 {
-                    // arg2 is dereferenced for logging, so a null result throws and is only
+                    // viewData is dereferenced for logging, so a null result throws and is only
                     // logged.
-                    LogHelper.WriteLog(string.Format("View received VMResult,Current Operation={0}, Restult Type={1},type={2}", arg2.CurrentOperate, resultType, this.GetType()));
-                    OnViewShowResult(resultType, arg2);
+                    LogHelper.WriteLog(string.Format("View received VMResult,Current Operation={0}, Restult Type={1},type={2}", viewData.CurrentOperate, resultType, this.GetType()));
+                    OnViewShowResult(resultType, viewData);
                 }
                 catch (Exception ex)
                 {
