@@ -45,10 +45,9 @@ namespace CommonRegister.Helpers
             NewRegisterBuyHelper.ShowRegister();
         }
 
-        private void Grid_Loaded(object sender, SizeChangedEventArgs e)
+        private void Grid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            // Fires on size change despite the name, keeping the circular clip matched to the
-            // current size.
+            // Keeps the circular clip matched to the current size.
             CommonRegister.HelpersInternal.ViewHelper.ClipCircle(sender as FrameworkElement);
         }
 
