@@ -1,3 +1,4 @@
+using CommonRegister.Enums;
 using CommonRegister.Helpers;
 using CommonRegister.Models.HttpJsons;
 using System;
@@ -262,7 +263,7 @@ namespace CommonRegister.HelpersInternal
                     if (!CommonUrlAction.IsHasInitHttpRequest)
                     {
                         LogHelper.WriteLog("Libcurl httprequest has not defined!");
-                        return 200006;
+                        return (int)EnumResultType.NetworkError;
                     }
                     postData = GetUtf8String(postData);
                     headers = (headers == null || headers.Count == 0) ? GetHeaders() : headers;
@@ -271,13 +272,13 @@ namespace CommonRegister.HelpersInternal
                         : CommonUrlAction.GetHttptRequestContent(purl, headers, 10000u, 10000u);
                     if (String.IsNullOrEmpty(responsestr))
                     {
-                        return 200006;
+                        return (int)EnumResultType.NetworkError;
                     }
                 }
                 LogHelper.WriteLog("Before Serialize response data");
                 int status;
                 T resultdata = GetData<T>(responsestr, out status);
-                int code = (int)ConvertHelper.ConvertHttpCode(status);
+                int code = ConvertHelper.ConvertHttpCode(status);
                 if (code == 0)
                 {
                     ActionDealData?.Invoke(resultdata);
