@@ -237,9 +237,9 @@ namespace CommonRegister.HelpersInternal
                 {
                     try
                     {
-                        string encryptedJson = ConvertHelper.AesEncrypt(purl, "YOUR_AES_KEY_16B", "YOUR_AES_IV_16B!");
+                        string encryptedUrl = ConvertHelper.AesEncrypt(purl, "YOUR_AES_KEY_16B", "YOUR_AES_IV_16B!");
                         string encryptedstr = ConvertHelper.AesEncrypt(postData, "YOUR_LOG_KEY_16B", "YOUR_AES_IV_16B!");
-                        LogHelper.WriteLog("Request Info:url=" + encryptedJson + ",poststr=" + encryptedstr + ",headers=" + ConvertHelper.SerializeObject(headers?.Keys));
+                        LogHelper.WriteLog("Request Info:url=" + encryptedUrl + ",poststr=" + encryptedstr + ",headers=" + ConvertHelper.SerializeObject(headers?.Keys));
                     }
                     catch(Exception)
                     {
