@@ -333,27 +333,27 @@ namespace CommonRegister.Helpers
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SP.dat");
             if (File.Exists(file))
             {
-                string[] alll = File.ReadAllLines(file, System.Text.Encoding.UTF8);
-                foreach (string l in alll)
+                string[] lines = File.ReadAllLines(file, System.Text.Encoding.UTF8);
+                foreach (string l in lines)
                 {
                     int spindex = l.LastIndexOf("_");
                     int pdindex = l.LastIndexOf(".");
                     // A "." before the last "_", or a line missing either character, is skipped.
                     if (spindex != -1 && pdindex != -1 && pdindex > spindex)
                     {
-                        string f = l.Substring(spindex + 1, pdindex - spindex - 1);
-                        if (!string.IsNullOrWhiteSpace(f))
+                        string adid = l.Substring(spindex + 1, pdindex - spindex - 1);
+                        if (!string.IsNullOrWhiteSpace(adid))
                         {
                             // Use "&" if the url already has a query string, otherwise start one
                             // with "?".
                             if (url.IndexOf("?") != -1)
                             {
-                                url = url + "&adid=" + f;
+                                url = url + "&adid=" + adid;
                                 break;
                             }
                             else
                             {
-                                url = url + "?adid=" + f;
+                                url = url + "?adid=" + adid;
                                 break;
                             }
                         }
