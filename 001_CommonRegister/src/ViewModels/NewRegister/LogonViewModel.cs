@@ -678,7 +678,6 @@ namespace CommonRegister.ViewModels.NewRegister
         /// </summary>
         internal void GetAccountInfos()
         {
-            LogonViewModel logon = ViewModelLocator.Instance.LogonViewModel;
             FormatInfos();
             string token = NewRegisterBuyHelper.UserInfo.access_token;
             CommonUrlAction.OnGACollect("PageOfAccountInfo", "RequestServerForAccountInfo", "");
