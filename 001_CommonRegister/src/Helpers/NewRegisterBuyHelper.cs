@@ -213,11 +213,11 @@ namespace CommonRegister.Helpers
 
                 LogHelper.WriteLog("ShowCNBuy website:url=" + url);
 
-                Web.JSObj.BuyObjForScript obj = new Web.JSObj.BuyObjForScript();
-                CommonRegister.Views.ViewControls.BrowserViewBase win = new CommonRegister.Views.ViewControls.BrowserView(obj, webHeight);
+                Web.JSObj.BuyObjForScript objForScript = new Web.JSObj.BuyObjForScript();
+                CommonRegister.Views.ViewControls.BrowserViewBase win = new CommonRegister.Views.ViewControls.BrowserView(objForScript, webHeight);
                 // The page calls this with order JSON once payment finishes. It registers with the
                 // order's email and code.
-                obj.ActionGetOrderInfo = new Action<string>((s) =>
+                objForScript.ActionGetOrderInfo = new Action<string>((s) =>
                 {
                     OrderInfoJson orderinfo = ConvertHelper.DeserializeObject<OrderInfoJson>(s);
                     // Registration runs off the calling thread. Its result is always passed to the
@@ -252,7 +252,7 @@ namespace CommonRegister.Helpers
                         }
                     }));
                 });
-                obj.ActionGetAgreementUrl = new Action<string>(agreementUrl =>
+                objForScript.ActionGetAgreementUrl = new Action<string>(agreementUrl =>
                 {
                     CommonUrlAction.OnOpenBrowser(agreementUrl);
                 });
