@@ -213,11 +213,11 @@ namespace CommonRegister.Helpers
 
                 LogHelper.WriteLog("ShowCNBuy website:url=" + url);
 
-                Web.JSObj.BuyObjForScript obj = new Web.JSObj.BuyObjForScript();
-                CommonRegister.Views.ViewControls.BrowserViewBase win = new CommonRegister.Views.ViewControls.BrowserView(obj, webHeight);
+                Web.JSObj.BuyObjForScript objForScript = new Web.JSObj.BuyObjForScript();
+                CommonRegister.Views.ViewControls.BrowserViewBase win = new CommonRegister.Views.ViewControls.BrowserView(objForScript, webHeight);
                 // The page calls this with order JSON once payment finishes. It registers with the
                 // order's email and code.
-                obj.ActionGetOrderInfo = new Action<string>((s) =>
+                objForScript.ActionGetOrderInfo = new Action<string>((s) =>
                 {
                     OrderInfoJson orderinfo = ConvertHelper.DeserializeObject<OrderInfoJson>(s);
                     // Registration runs off the calling thread. Its result is always passed to the
@@ -252,7 +252,7 @@ namespace CommonRegister.Helpers
                         }
                     }));
                 });
-                obj.ActionGetAgreementUrl = new Action<string>(agreementUrl =>
+                objForScript.ActionGetAgreementUrl = new Action<string>(agreementUrl =>
                 {
                     CommonUrlAction.OnOpenBrowser(agreementUrl);
                 });
@@ -333,27 +333,27 @@ namespace CommonRegister.Helpers
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SP.dat");
             if (File.Exists(file))
             {
-                string[] alll = File.ReadAllLines(file, System.Text.Encoding.UTF8);
-                foreach (string l in alll)
+                string[] lines = File.ReadAllLines(file, System.Text.Encoding.UTF8);
+                foreach (string l in lines)
                 {
                     int spindex = l.LastIndexOf("_");
                     int pdindex = l.LastIndexOf(".");
                     // A "." before the last "_", or a line missing either character, is skipped.
                     if (spindex != -1 && pdindex != -1 && pdindex > spindex)
                     {
-                        string f = l.Substring(spindex + 1, pdindex - spindex - 1);
-                        if (!string.IsNullOrWhiteSpace(f))
+                        string adid = l.Substring(spindex + 1, pdindex - spindex - 1);
+                        if (!string.IsNullOrWhiteSpace(adid))
                         {
                             // Use "&" if the url already has a query string, otherwise start one
                             // with "?".
                             if (url.IndexOf("?") != -1)
                             {
-                                url = url + "&adid=" + f;
+                                url = url + "&adid=" + adid;
                                 break;
                             }
                             else
                             {
-                                url = url + "?adid=" + f;
+                                url = url + "?adid=" + adid;
                                 break;
                             }
                         }
