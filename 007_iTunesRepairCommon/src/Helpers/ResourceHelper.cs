@@ -61,15 +61,15 @@ namespace iTunesRepairCommon.Helpers
             {
                 return "en";
             }
-            CultureInfo cultureInfo = new CultureInfo("zh-Hans");
-            CultureInfo cultureInfo2 = new CultureInfo("zh-TW");
+            CultureInfo simplifiedChinese = new CultureInfo("zh-Hans");
+            CultureInfo traditionalChinese = new CultureInfo("zh-TW");
             // Chinese is told apart by its Windows three-letter name (Simplified versus
             // Traditional), because both share the two-letter code "zh".
-            if (cultureInfo.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
+            if (simplifiedChinese.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
             {
                 return "zhcn";
             }
-            if (cultureInfo2.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
+            if (traditionalChinese.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
             {
                 return "zhtw";
             }
