@@ -146,11 +146,11 @@ namespace iTunesRepairCommon.Helpers
             // Entries are copied one by one into the application resources, so keys from an
             // earlier language are overwritten, not removed. A failing entry is skipped without
             // stopping the rest.
-            foreach (var obj in dict)
+            foreach (var entry in dict)
             {
                 try
                 {
-                    if (obj is System.Collections.DictionaryEntry keyValue)
+                    if (entry is System.Collections.DictionaryEntry keyValue)
                     {
                         var key = keyValue.Key.ToString();
                         var value = keyValue.Value;
