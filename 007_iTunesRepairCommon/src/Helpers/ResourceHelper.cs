@@ -61,15 +61,15 @@ namespace iTunesRepairCommon.Helpers
             {
                 return "en";
             }
-            CultureInfo cultureInfo = new CultureInfo("zh-Hans");
-            CultureInfo cultureInfo2 = new CultureInfo("zh-TW");
+            CultureInfo simplifiedChinese = new CultureInfo("zh-Hans");
+            CultureInfo traditionalChinese = new CultureInfo("zh-TW");
             // Chinese is told apart by its Windows three-letter name (Simplified versus
             // Traditional), because both share the two-letter code "zh".
-            if (cultureInfo.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
+            if (simplifiedChinese.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
             {
                 return "zhcn";
             }
-            if (cultureInfo2.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
+            if (traditionalChinese.ThreeLetterWindowsLanguageName == ResourceHelper.Culture.ThreeLetterWindowsLanguageName)
             {
                 return "zhtw";
             }
@@ -146,11 +146,11 @@ namespace iTunesRepairCommon.Helpers
             // Entries are copied one by one into the application resources, so keys from an
             // earlier language are overwritten, not removed. A failing entry is skipped without
             // stopping the rest.
-            foreach (var obj in dict)
+            foreach (var entry in dict)
             {
                 try
                 {
-                    if (obj is System.Collections.DictionaryEntry keyValue)
+                    if (entry is System.Collections.DictionaryEntry keyValue)
                     {
                         var key = keyValue.Key.ToString();
                         var value = keyValue.Value;
