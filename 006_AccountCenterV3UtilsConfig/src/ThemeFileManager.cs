@@ -259,10 +259,10 @@ namespace AccountCenterV3.Utils.Config
             }
 
             var builder = new System.Text.StringBuilder();
-            var text = themeName.Trim();
-            for (int i = 0; i < text.Length; i++)
+            var trimmedName = themeName.Trim();
+            for (int i = 0; i < trimmedName.Length; i++)
             {
-                char ch = text[i];
+                char ch = trimmedName[i];
                 if (char.IsLetterOrDigit(ch))
                 {
                     builder.Append(char.ToLowerInvariant(ch));
@@ -294,10 +294,10 @@ namespace AccountCenterV3.Utils.Config
             }
 
             var builder = new System.Text.StringBuilder();
-            var text = colorKey.Trim();
-            for (int i = 0; i < text.Length; i++)
+            var trimmedKey = colorKey.Trim();
+            for (int i = 0; i < trimmedKey.Length; i++)
             {
-                char ch = text[i];
+                char ch = trimmedKey[i];
                 if (char.IsLetterOrDigit(ch))
                 {
                     builder.Append(char.ToLowerInvariant(ch));
@@ -375,8 +375,8 @@ namespace AccountCenterV3.Utils.Config
                 }
 
                 NormalizeTheme(theme);
-                string originalName = SanitizeThemeName(theme.ThemeName);
-                string uniqueName = EnsureUniqueThemeName(originalName, nameSet);
+                string sanitizedName = SanitizeThemeName(theme.ThemeName);
+                string uniqueName = EnsureUniqueThemeName(sanitizedName, nameSet);
                 theme.ThemeName = uniqueName;
                 normalized.Add(theme);
             }
