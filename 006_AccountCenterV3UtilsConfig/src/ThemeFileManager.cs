@@ -1096,8 +1096,7 @@ namespace AccountCenterV3.Utils.Config
         private static string BuildThemeFileName(string themeName)
         {
             // The suffix is always added, so "x" and "x-theme" get different files.
-            string fileName = SanitizeThemeName(themeName);
-            return fileName + "-theme.json";
+            return SanitizeThemeName(themeName) + "-theme.json";
         }
 
         /// <summary>
