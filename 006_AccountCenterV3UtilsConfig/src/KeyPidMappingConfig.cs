@@ -21,7 +21,7 @@ namespace AccountCenterV3.Utils.Config
         /// <summary>
         /// 根据当前语言获取对应的PID
         /// </summary>
-        public int GetPidForLanguage(System.Globalization.CultureInfo cultureInfo)
+        public int GetPidForLanguage(CultureInfo cultureInfo)
         {
             if (LanguagePidMapping != null)
             {
@@ -51,7 +51,7 @@ namespace AccountCenterV3.Utils.Config
         /// <summary>
         /// 设置指定语言的PID
         /// </summary>
-        public void SetPidForLanguage(System.Globalization.CultureInfo cultureInfo, int pid)
+        public void SetPidForLanguage(CultureInfo cultureInfo, int pid)
         {
             // The dictionary is created even when cultureInfo is null and nothing is stored.
             if (LanguagePidMapping == null)

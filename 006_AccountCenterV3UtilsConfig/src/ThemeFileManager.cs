@@ -173,7 +173,7 @@ namespace AccountCenterV3.Utils.Config
                     theme.CreatedAt = theme.ModifiedAt;
                 }
 
-                File.WriteAllText(absolutePath, JsonConvert.SerializeObject(theme, Newtonsoft.Json.Formatting.Indented));
+                File.WriteAllText(absolutePath, JsonConvert.SerializeObject(theme, Formatting.Indented));
                 usedFullPaths.Add(Path.GetFullPath(absolutePath));
                 // Keys come from NormalizeThemesForSave, so they are already sanitized and unique.
                 // Relative paths keep the config movable together with its themes folder.
